@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+
+using System.IO;
+using System.Web;
+
+
+using System.Windows;
+using System.Windows.Forms;
+
+using System.Security;
+using System.Security.Cryptography;
+
+using Vellanex.Dallarel;
+using Vellanex.Lib.Delivery.HTTP.Client;
+
+namespace HistoryCaching
+{
+    internal class HistoryLoader
+    {
+        
+        public static List<RemoteConnection.Bar> GetBarsWithCache( RemoteConnection remote, string symbol, DateTime start, DateTime end, String period, int historyBars, bool isMidnightShiftor, bool isMetaTrader, bool isNinjaTrader )
+        {
+            try
+            {
+                DateTime startTime = DateTime.Now;
+
+                // initialize cache
+                String file = Path.Combine( Vellanex.Dallarel.Config.Datafolder, NativeLoader.DecodeBase64Text( "QwBBAEMASABFAA==" ) );
+                CacheProvider cache = new CacheProvider( file );
+
+                // load complete cache
+                List<RemoteConnection.Bar> all = cache.Load( symbol, period, isMetaTrader );
+
+                // server bars
+                List<RemoteConnection.Bar> pre = new List<RemoteConnection.Bar>();
+                List<RemoteConnection.Bar> post = new List<RemoteConnection.Bar>();
+
+                // analyze cache status
+                CacheResponse response = cache.GetBoundaries( all );
+                if ( isNinjaTrader == true )
+                {
+                    if ( response.Bars > 0 )
+                    {
+                        if ( response.Start > start )
+                        {
+                            pre = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, start, response.Start, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                        }
+
+                        // latest chunk overlaps a bit
+                        DateTime preEnd = response.End;
+                        if ( response.Bars > 1 )
+                        {
+                            preEnd = all[1].Date;
+                        }
+
+                        if ( response.End < end )
+                        {
+                            post = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, preEnd, end, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                        }
+                        else
+                        {
+                            post = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, preEnd, response.End, period, 2, true, isMidnightShiftor, isMetaTrader ) );
+                        }
+                    }
+                    else
+                    {
+                        pre = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, start, end, period, historyBars, true, isMidnightShiftor, isMetaTrader ) );
+                    }
+                }
+
+                // merge all overlapping caches and remote data
+                cache.Merge( pre, post, all, symbol, period, isMetaTrader );
+                end = AddPeriod( end, period );
+                cache.OuterCrop( all, start, end );
+
+                if ( historyBars != 0 && all.Count > historyBars )
+                {
+                    all.RemoveRange( historyBars, all.Count - historyBars );
+                }
+
+                TimeSpan elapsed = DateTime.Now - startTime;
+                System.Console.WriteLine( NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgAFQAbwBkAG8AIABvACAAYwBhAGMAaABlACAAPQAgAA==" ) + symbol + NativeLoader.DecodeBase64Text( "IAA=" ) + period + NativeLoader.DecodeBase64Text( "IAA=" ) + elapsed.TotalSeconds );
+
+                return all;
+            }
+            catch
+            {
+                return new List<RemoteConnection.Bar>();
+            }
+        }
+        internal static DateTime AddPeriod( DateTime start, string period )
+        {
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "aABvAHUAcgA=" ), true ) == 0 )
+            {
+                return start.AddMinutes( 60 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "ZgBvAHUAcgBoAG8AdQByAHMA" ), true ) == 0 )
+            {
+                return start.AddMinutes( 240 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddDays( 1 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddDays( 7 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddMonths( 1 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddMonths( 2 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddMonths( 3 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddMonths( 4 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddMonths( 6 );
+            }
+            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            {
+                return start.AddYears( 1 );
+            }
+
+            int parse;
+            if ( int.TryParse( period, out parse ) )
+            {
+                return start.AddMinutes( parse );
+            }
+            return start;
+        }
+        internal static int CompareStrings( object first, object second, bool ignoreCase )
+        {
+            return String.Compare( (string)first, (string)second, ignoreCase );
+        }
+    }
+}

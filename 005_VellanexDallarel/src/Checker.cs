@@ -1,0 +1,134 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Diagnostics;
+using Vellanex.Lib.Delivery.HTTP.Client;
+using System.Reflection;
+using System.Threading;
+using System.Windows;
+using Vellanex.Dallarel.Windows;
+
+namespace Vellanex.Dallarel
+{
+    /// <summary>
+    /// Classe para verificar a ocorrencia de atualizações
+    /// </summary>
+    public class Checker
+    {
+
+        static string UpdateSpecURL = Properties.Settings.Default.UpdateSpecURL;
+        public static bool UpdateTaskRunning = false;
+
+        /// <summary>
+        /// Método responsável pela verificação de atualizações.
+        /// Este método é bloqueante.
+        /// </summary>
+        /// <returns>true se aplicado a atualização, de outra forma false.</returns>
+        public static bool UpdatePending()
+        {            
+            UpdateTaskRunning = true;
+
+            //Precisa do try/catch pois o testador faz acesso a URL
+            try
+            {                
+                WebClient wc = new WebClient();
+                
+                if (HTTPClient.Proxy != null)
+                {
+                    wc.Proxy = HTTPClient.Proxy;
+                }   
+                
+                string SpecData = wc.DownloadString(UpdateSpecURL);
+                
+                string[] Tokens = SpecData.Split('|');
+                if (Tokens.Length == 3)
+                {                    
+                    string _ExtractedVersion = Tokens[0];
+                    string _ExtractedShellLocation = Tokens[1];
+                    int _Mandatorio = Convert.ToInt32(Tokens[2]);
+                    
+                    string _CurrentVersionString = Assembly.GetExecutingAssembly().GetName().Version.ToString();                    
+                    Version _CurrentVersion = new Version(_CurrentVersionString);
+                    Version _ExtractedVersionn = new Version(_ExtractedVersion);
+                    
+                    if (_ExtractedVersionn.CompareTo(_CurrentVersion) > 0)
+                    {
+                        return Checker.ProcessUpdate(_ExtractedShellLocation, _Mandatorio);                        
+                    }
+                }                                
+            }
+            catch(Exception)
+            {
+                // Silent
+            }
+
+            UpdateTaskRunning = false;
+            return false;
+        }
+
+        private static bool ProcessUpdate(string Url, int Mandatorio)
+        {            
+            bool DoUpdateResult = false;
+
+            // Confirmando com o usuario
+            DoUpdateResult = PendingUpdateWindow.Show(Mandatorio);
+            
+            // Se não cancelou, processa a atualização
+            if (DoUpdateResult)
+            {                
+                UpdatingWindow.MakeVisible();
+                Thread.Sleep(2000);
+                bool retornav = DoUpdate(Url);
+                UpdatingWindow.MakeHide();
+
+                MainWindow.BypassCloseDialog = true;                
+                Application.Current.Shutdown();
+                
+                return retornav;
+            }
+            else
+            {
+                return false;
+            }            
+        }
+
+
+        private static bool DoUpdate(string Url)
+        {
+
+            string SetupFilePath = Path.ChangeExtension(Path.GetTempFileName(), ".exe");
+       
+            using (WebClient wc = new WebClient())
+            {
+                try
+                {
+                    wc.Proxy = HTTPClient.Proxy;
+                
+                    wc.DownloadFile(Url, SetupFilePath);
+
+                    // Executa o setup.
+                    RunInstall(SetupFilePath);
+
+                    return true;
+                }
+                catch (Exception)
+                {
+                    // Aconteceu um erro inesperado. 
+                    return false;
+                }
+            }            
+        }
+
+
+        private static void RunInstall(string filePath)
+        {
+            if (filePath != "" && File.Exists(filePath))
+            {
+                Process myProcess = new Process();
+                myProcess.StartInfo.FileName = filePath;
+                myProcess.Start();
+            }
+        }
+
+    }
+}
