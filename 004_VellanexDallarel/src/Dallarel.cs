@@ -778,4 +778,11 @@ namespace Vellanex.Dallarel
           // You registered a stock with a delay of 15 minutes.
           Delay = 2,
      }
+
+     //
+     // The events of IProvider.
+     //
+     public delegate void TickDelegate(Tick tick);
+     public delegate void MinibookDelegate(Minibook minibook);
+     public delegate void RealtimeStatusChangeDelegate(RealtimeConnectionStatus Status, System.Net.HttpStatusCode HttpStatus, string Message);
 }

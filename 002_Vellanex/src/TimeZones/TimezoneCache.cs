@@ -8,7 +8,7 @@ using System.IO;
 
 namespace Timezones
 {
-    class TimezoneCache
+    public class TimezoneCache
     {
         public static void Initialize(string url, System.Net.IWebProxy proxy)
         {

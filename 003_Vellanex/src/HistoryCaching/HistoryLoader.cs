@@ -19,22 +19,22 @@ namespace HistoryCaching
     internal class HistoryLoader
     {
         
-        public static List<RemoteConnection.Bar> GetBarsWithCache( RemoteConnection remote, string symbol, DateTime start, DateTime end, String period, int historyBars, bool isMidnightShiftor, bool isMetaTrader, bool isNinjaTrader )
+        public static List<HTTPClient.Bar> GetBarsWithCache( string symbol, DateTime start, DateTime end, String period, int historyBars, bool isMidnightShiftor, bool isMetaTrader, bool isNinjaTrader )
         {
             try
             {
                 DateTime startTime = DateTime.Now;
 
                 // initialize cache
-                String file = Path.Combine( Vellanex.Dallarel.Config.Datafolder, NativeLoader.DecodeBase64Text( "QwBBAEMASABFAA==" ) );
+                String file = Path.Combine( Vellanex.Dallarel.Config.Datafolder, NativeLoader.DecodeBase64( "QwBBAEMASABFAA==" ) );
                 CacheProvider cache = new CacheProvider( file );
 
                 // load complete cache
-                List<RemoteConnection.Bar> all = cache.Load( symbol, period, isMetaTrader );
+                List<HTTPClient.Bar> all = cache.Load( symbol, period, isMetaTrader );
 
                 // server bars
-                List<RemoteConnection.Bar> pre = new List<RemoteConnection.Bar>();
-                List<RemoteConnection.Bar> post = new List<RemoteConnection.Bar>();
+                List<HTTPClient.Bar> pre = new List<HTTPClient.Bar>();
+                List<HTTPClient.Bar> post = new List<HTTPClient.Bar>();
 
                 // analyze cache status
                 CacheResponse response = cache.GetBoundaries( all );
@@ -44,7 +44,7 @@ namespace HistoryCaching
                     {
                         if ( response.Start > start )
                         {
-                            pre = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, start, response.Start, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                            pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, response.Start, period, 0, true, isMidnightShiftor, isMetaTrader ) );
                         }
 
                         // latest chunk overlaps a bit
@@ -56,16 +56,16 @@ namespace HistoryCaching
 
                         if ( response.End < end )
                         {
-                            post = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, preEnd, end, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, end, period, 0, true, isMidnightShiftor, isMetaTrader ) );
                         }
                         else
                         {
-                            post = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, preEnd, response.End, period, 2, true, isMidnightShiftor, isMetaTrader ) );
+                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, response.End, period, 2, true, isMidnightShiftor, isMetaTrader ) );
                         }
                     }
                     else
                     {
-                        pre = new List<RemoteConnection.Bar>( remote.GetHistory( symbol, start, end, period, historyBars, true, isMidnightShiftor, isMetaTrader ) );
+                        pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, end, period, historyBars, true, isMidnightShiftor, isMetaTrader ) );
                     }
                 }
 
@@ -80,54 +80,54 @@ namespace HistoryCaching
                 }
 
                 TimeSpan elapsed = DateTime.Now - startTime;
-                System.Console.WriteLine( NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgAFQAbwBkAG8AIABvACAAYwBhAGMAaABlACAAPQAgAA==" ) + symbol + NativeLoader.DecodeBase64Text( "IAA=" ) + period + NativeLoader.DecodeBase64Text( "IAA=" ) + elapsed.TotalSeconds );
+                System.Console.WriteLine( NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgAFQAbwBkAG8AIABvACAAYwBhAGMAaABlACAAPQAgAA==" ) + symbol + NativeLoader.DecodeBase64( "IAA=" ) + period + NativeLoader.DecodeBase64( "IAA=" ) + elapsed.TotalSeconds );
 
                 return all;
             }
             catch
             {
-                return new List<RemoteConnection.Bar>();
+                return new List<HTTPClient.Bar>();
             }
         }
         internal static DateTime AddPeriod( DateTime start, string period )
         {
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "aABvAHUAcgA=" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "aABvAHUAcgA=" ), true ) == 0 )
             {
                 return start.AddMinutes( 60 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "ZgBvAHUAcgBoAG8AdQByAHMA" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "ZgBvAHUAcgBoAG8AdQByAHMA" ), true ) == 0 )
             {
                 return start.AddMinutes( 240 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddDays( 1 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddDays( 7 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddMonths( 1 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddMonths( 2 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddMonths( 3 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddMonths( 4 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddMonths( 6 );
             }
-            if ( CompareStrings( period, NativeLoader.DecodeBase64Text( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
+            if ( CompareStrings( period, NativeLoader.DecodeBase64( "IAAgACAAIAAgACAAIAAgACAAIAAgACAAIAAgAA==" ), true ) == 0 )
             {
                 return start.AddYears( 1 );
             }

@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Text;
-using Vellanex.Dallarel.RemoteConnection;
+using static Vellanex.Lib.Delivery.HTTP.Client.HTTPClient;
 namespace MarketDataExport
 {
     internal class MarketDataFormatter
@@ -8,39 +8,39 @@ namespace MarketDataExport
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public MarketDataFormatter ()
         {
-            NativeLoader.LoadNativeLibrary();
+            NativeLoader.EnsureNativeLoaded();
         }
 
         static MarketDataFormatter ()
         {
-            NativeLoader.LoadNativeLibrary();
+            NativeLoader.EnsureNativeLoaded();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string FormatTick (Tick  tick, bool  usePrimaryPrefix )
         {
-            CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64Text("cAB0AC0AQgBSAA=="));
+            CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64("cAB0AC0AQgBSAA=="));
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             if (usePrimaryPrefix) {
-                MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64Text("SABUAD0A"));
+                MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("SABUAD0A"));
             } else {
-                MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64Text("RgBUAD0A"));
+                MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("RgBUAD0A"));
             }
 
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Stock, NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64Text("eQB5AHkAeQAtAE0ATQAtAGQAZAA=")), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64Text("SABIADoAbQBtADoAcwBzAA==")), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.PreviousClose.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Open.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.High.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Low.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Last.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.TradeVolume.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.TotalVolume.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.TradeFinancialVolume.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.TotalFinancialVolume.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.PreviousOrderNumber.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.OrderNumber.ToString(culture), NativeLoader.DecodeBase64Text("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Stock, NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64("eQB5AHkAeQAtAE0ATQAtAGQAZAA=")), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64("SABIADoAbQBtADoAcwBzAA==")), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.PreviousClose.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Open.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.High.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Low.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Last.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.TradeVolume.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.TotalVolume.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.TradeFinancialVolume.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.TotalFinancialVolume.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.PreviousOrderNumber.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.OrderNumber.ToString(culture), NativeLoader.DecodeBase64("OwA=")));
             MarketDataFormatter.AppendTextLine (builder, tick.Status);
             return builder.ToString();
         }
@@ -48,28 +48,28 @@ namespace MarketDataExport
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string FormatMinibook (Minibook  minibook, bool  usePrimaryPrefix )
         {
-            CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64Text("cAB0AC0AQgBSAA=="));
+            CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64("cAB0AC0AQgBSAA=="));
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             for (int index = 0; index < MarketDataFormatter.GetItemCount(minibook.Items); index++) {
                 if (MarketDataFormatter.GetBuilderLength(builder) > 0) {
-                    MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64Text("OwA="));
+                    MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("OwA="));
                 }
 
-                MarketDataFormatter.AppendText (builder, MarketDataFormatter.ConcatObjects((object)minibook.Items[index].order, NativeLoader.DecodeBase64Text("PQAoAA==")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].BestAskPrice.ToString(culture), NativeLoader.DecodeBase64Text("OgA=")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].NumberOfAsks.ToString(culture), NativeLoader.DecodeBase64Text("OgA=")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].TotalQuantityAsks.ToString(culture), NativeLoader.DecodeBase64Text("OgA=")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].BestBidPrice.ToString(culture), NativeLoader.DecodeBase64Text("OgA=")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].NumberOfBids.ToString(culture), NativeLoader.DecodeBase64Text("OgA=")));
-                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].TotalQuantityBids.ToString(culture), NativeLoader.DecodeBase64Text("KQA=")));
+                MarketDataFormatter.AppendText (builder, MarketDataFormatter.ConcatObjects((object)minibook.Items[index].order, NativeLoader.DecodeBase64("PQAoAA==")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].BestAskPrice.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].NumberOfAsks.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].TotalQuantityAsks.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].BestBidPrice.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].NumberOfBids.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
+                MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].TotalQuantityBids.ToString(culture), NativeLoader.DecodeBase64("KQA=")));
             }
 
-            MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Status, NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Stock, NativeLoader.DecodeBase64Text("OwA=")));
+            MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Status, NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Stock, NativeLoader.DecodeBase64("OwA=")));
             if (usePrimaryPrefix) {
-                MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64Text("SABNAD0A"));
+                MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64("SABNAD0A"));
             } else {
-                MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64Text("RgBNAD0A"));
+                MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64("RgBNAD0A"));
             }
 
             MarketDataFormatter.AppendNewLine (builder);
@@ -80,9 +80,9 @@ namespace MarketDataExport
         internal static string FormatTickSummary (Tick  tick )
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64Text("VABTAD0A"));
-            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64Text("eQB5AHkAeQAtAE0ATQAtAGQAZAA=")), NativeLoader.DecodeBase64Text("OwA=")));
-            MarketDataFormatter.AppendTextLine (builder, tick.Timestamp.ToString(NativeLoader.DecodeBase64Text("SABIADoAbQBtADoAcwBzAA==")));
+            MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("VABTAD0A"));
+            MarketDataFormatter.AppendText (builder, ConcatText(tick.Timestamp.ToString(NativeLoader.DecodeBase64("eQB5AHkAeQAtAE0ATQAtAGQAZAA=")), NativeLoader.DecodeBase64("OwA=")));
+            MarketDataFormatter.AppendTextLine (builder, tick.Timestamp.ToString(NativeLoader.DecodeBase64("SABIADoAbQBtADoAcwBzAA==")));
             return builder.ToString();
         }
 

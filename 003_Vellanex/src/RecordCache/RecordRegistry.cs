@@ -11,13 +11,13 @@ namespace RecordCache
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public RecordRegistry ()
         {
-            NativeLoader.LoadNativeLibrary();
+            NativeLoader.EnsureNativeLoaded();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         static RecordRegistry ()
         {
-            NativeLoader.LoadNativeLibrary();
+            NativeLoader.EnsureNativeLoaded();
             StoreLock = new ReaderWriterLock();
             Records = new List<TradeRecords.StoredRecord>();
         }
@@ -85,12 +85,12 @@ namespace RecordCache
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public NameMatcher ()
             {
-                NativeLoader.LoadNativeLibrary();
+                NativeLoader.EnsureNativeLoaded();
             }
 
             static NameMatcher ()
             {
-                NativeLoader.LoadNativeLibrary();
+                NativeLoader.EnsureNativeLoaded();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -117,12 +117,12 @@ namespace RecordCache
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public CodeMatcher ()
             {
-                NativeLoader.LoadNativeLibrary();
+                NativeLoader.EnsureNativeLoaded();
             }
 
             static CodeMatcher ()
             {
-                NativeLoader.LoadNativeLibrary();
+                NativeLoader.EnsureNativeLoaded();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

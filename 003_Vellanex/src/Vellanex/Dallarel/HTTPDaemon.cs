@@ -23,7 +23,7 @@ namespace Vellanex.Dallarel
         {
             if (HTTPDaemon.listenerThread != null)
             {
-                throw new Exception(NativeLoader.DecodeBase64Text("RABhAGUAbQBvAG4AIABhAGwAcgBlAGEAZAB5ACAAcwB0AGEAcgB0AGUAZAA="));
+                throw new Exception(NativeLoader.DecodeBase64("RABhAGUAbQBvAG4AIABhAGwAcgBlAGEAZAB5ACAAcwB0AGEAcgB0AGUAZAA="));
             }
 
             if (HTTPDaemon.listenerThreadStart == null)
@@ -37,7 +37,7 @@ namespace Vellanex.Dallarel
             }
 
             HTTPDaemon.listenerThread.IsBackground = true;
-            HTTPDaemon.listenerThread.Name = NativeLoader.DecodeBase64Text("bABpAHMAdABlAG4AZQByAFQAaAByAGUAYQBkAA==");
+            HTTPDaemon.listenerThread.Name = NativeLoader.DecodeBase64("bABpAHMAdABlAG4AZQByAFQAaAByAGUAYQBkAA==");
             HTTPDaemon.listenerThread.Start();
         }
 
@@ -62,7 +62,7 @@ namespace Vellanex.Dallarel
             {
                 try
                 {
-                    MessageBox.Show(NativeLoader.DecodeBase64Text("RQB4AGMAZQBwAHQAaQBvAG4AIABpAG4AIABIAGEAbgBkAGwAZQBOAGUAdwBDAG8AbgBuAGUAYwB0AGkAbwBuACAA") + ex.Message);
+                    MessageBox.Show(NativeLoader.DecodeBase64("RQB4AGMAZQBwAHQAaQBvAG4AIABpAG4AIABIAGEAbgBkAGwAZQBOAGUAdwBDAG8AbgBuAGUAYwB0AGkAbwBuACAA") + ex.Message);
                     socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                 }
@@ -83,7 +83,7 @@ namespace Vellanex.Dallarel
             RequestInfo info2;
 
             buffer = new byte[2048];
-            info = NativeLoader.DecodeBase64Text("UgBlAHEAdQBpAHMAaQDnAOMAbwAgAGkAbgB2AOEAbABpAGQAYQAuAA==");
+            info = NativeLoader.DecodeBase64("UgBlAHEAdQBpAHMAaQDnAOMAbwAgAGkAbgB2AOEAbABpAGQAYQAuAA==");
 
             try
             {
@@ -91,7 +91,7 @@ namespace Vellanex.Dallarel
                 if (socket.RemoteEndPoint is IPEndPoint &&
                     !IPAddress.IsLoopback((socket.RemoteEndPoint as IPEndPoint).Address))
                 {
-                    info = NativeLoader.DecodeBase64Text("QwBvAG4AZQB4APUAZQBzACAAcgBlAG0AbwB0AGEAcwAgAG4AYQBvACAAcwDjAG8AIABwAGUAcgBtAGkAdABpAGQAYQBzACAAcABvAHIAIABlAHMAdABhACAAdgBlAHIAcwDjAG8AIABkAGUAIABEAGEAdABhAGMAZQBuAHQAZQByAA==");
+                    info = NativeLoader.DecodeBase64("QwBvAG4AZQB4APUAZQBzACAAcgBlAG0AbwB0AGEAcwAgAG4AYQBvACAAcwDjAG8AIABwAGUAcgBtAGkAdABpAGQAYQBzACAAcABvAHIAIABlAHMAdABhACAAdgBlAHIAcwDjAG8AIABkAGUAIABEAGEAdABhAGMAZQBuAHQAZQByAA==");
                     return false;
                 }
 
@@ -131,7 +131,7 @@ namespace Vellanex.Dallarel
                     return false;
                 }
 
-                if (info2.Method.StartsWith(NativeLoader.DecodeBase64Text("RwBFAFQA")))
+                if (info2.Method.StartsWith(NativeLoader.DecodeBase64("RwBFAFQA")))
                 {
                     return HTTPDaemon.ApplyCommand(info2, socket);
                 }
@@ -156,25 +156,25 @@ namespace Vellanex.Dallarel
 
             methodName = info.Command.ToUpper();
 
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("TABPAEcASQBOAA==")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcASQBOAA==")))
                 return CommandRouter.Handler.HandleQuery(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("TABPAEcATwBVAFQA")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcATwBVAFQA")))
                 return CommandRouter.Handler.HandleUpdate(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("TABPAEcATwBGAEYA")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcATwBGAEYA")))
                 return CommandRouter.Handler.HandleUpdate(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("RwBFAFQAUwBZAE0AQgBPAEwAUwA=")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQAUwBZAE0AQgBPAEwAUwA=")))
                 return CommandRouter.Handler.HandleInsert(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("RwBFAFQASABJAFMAVABPAFIAWQA=")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQASABJAFMAVABPAFIAWQA=")))
                 return CommandRouter.Handler.HandleDelete(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgA=")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgA=")))
                 return CommandRouter.Handler.HandleSync(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgBfAFIARQBNAE8AVgBFAA==")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgBfAFIARQBNAE8AVgBFAA==")))
                 return CommandRouter.Handler.HandleRefresh(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIA")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIA")))
                 return CommandRouter.Handler.HandleJoin(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIAXwBSAEUATQBPAFYARQA=")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIAXwBSAEUATQBPAFYARQA=")))
                 return CommandRouter.Handler.HandleAdd(socket, info.Parameters);
-            if (methodName.Equals(NativeLoader.DecodeBase64Text("RwBFAFQAUgBFAEEATABUAEkATQBFAA==")))
+            if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQAUgBFAEEATABUAEkATQBFAA==")))
                 return CommandRouter.Handler.HandleInvoke(socket, info.Parameters);
 
             return false;

@@ -8,8 +8,8 @@ namespace Vellanex.Dallarel {
         public string Uri;
 
         public string Command;
-        public ParameterCollection Headers;
-        public ParameterCollection Parameters;
+        public ParameterCollection Headers = new ParameterCollection();
+        public ParameterCollection Parameters = new ParameterCollection();
 
         /// <summary>
         /// Returns null only when the request has no non-empty lines; any exception returns the
