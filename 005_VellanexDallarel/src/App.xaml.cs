@@ -15,6 +15,7 @@ namespace Vellanex.Dallarel {
       ServicePointManager.DefaultConnectionLimit = 512;
 
       if (SingleApplication.Run()) {
+        Checker.UpdatePending();
         AppDomain.CurrentDomain.SetData("Logged", false);
         var appwindow = new Vellanex.Dallarel.MainWindow();
 

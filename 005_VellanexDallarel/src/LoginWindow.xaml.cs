@@ -101,16 +101,14 @@ namespace Vellanex.Dallarel
                         }
 
                         HTTPClient.Proxy = proxy;
-                        RemoteConnection.Proxy = proxy;
                     }
                     else
                     {
                         HTTPClient.Proxy = null;
-                        RemoteConnection.Proxy = null;
                     }
 
                     //Timezone update
-                    TimezoneHandler.Setup(TimezoneHandler.TimezoneURI, HTTPClient.Proxy);
+                    Timezones.TimezoneCache.Initialize(Timezones.TimezoneCache.SourceUrl, HTTPClient.Proxy);
 
                     String AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     String GUID = Crypt.Decrypt(Dallarel.Properties.Settings.Default.GUID, false);

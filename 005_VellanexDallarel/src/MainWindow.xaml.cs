@@ -38,7 +38,7 @@ namespace Vellanex.Dallarel
     public static bool BypassCloseDialog = false;
     private WindowState _storedWindowState = WindowState.Normal;
     /// <summary>
-    /// Set on an Offline status so that the next Open logs the reconnection message only once.
+    /// Set on an Offline status so that the next Online logs the reconnection message only once.
     /// </summary>
     private bool Disconnected = false;
 
@@ -393,7 +393,7 @@ namespace Vellanex.Dallarel
     #region Controle de login/sessão
 
     /// <summary>
-    /// Open and Closed fall through to enable the chat button and load the help page. Any other
+    /// Online and NotAuthorized fall through to enable the chat button and load the help page. Any other
     /// status disables chat, shows the offline image and returns early, so the help page is not
     /// loaded. A blank or whitespace username shows "Modo Offline"; otherwise it shows
     /// "&lt;name&gt; desconectado".
@@ -402,7 +402,7 @@ namespace Vellanex.Dallarel
     {
       switch (Status)
       {
-        case HTTPClient.RealtimeConnectionStatus.Open:
+        case HTTPClient.RealtimeConnectionStatus.Online:
           {
             loginButton.Visibility = System.Windows.Visibility.Collapsed;
             logoutButton.Visibility = System.Windows.Visibility.Visible;
@@ -414,7 +414,7 @@ namespace Vellanex.Dallarel
           }
           break;
 
-        case HTTPClient.RealtimeConnectionStatus.Closed:
+        case HTTPClient.RealtimeConnectionStatus.NotAuthorized:
           {
             loginButton.Visibility = System.Windows.Visibility.Visible;
             logoutButton.Visibility = System.Windows.Visibility.Collapsed;
@@ -455,7 +455,7 @@ namespace Vellanex.Dallarel
 
     /// <summary>
     /// Work is queued on the UI dispatcher because it updates controls and can open the modal login
-    /// dialog. Closed logs out, drops all daemon clients and forces a new login. Open drops the
+    /// dialog. NotAuthorized logs out, drops all daemon clients and forces a new login. Online drops the
     /// clients that were served offline.
     /// </summary>
     private void HTTPClient_OnStatusChange(HTTPClient.RealtimeConnectionStatus Status, HttpStatusCode HttpStatus, string Message)
@@ -466,7 +466,7 @@ namespace Vellanex.Dallarel
 
           switch (Status)
           {
-            case HTTPClient.RealtimeConnectionStatus.Closed:
+            case HTTPClient.RealtimeConnectionStatus.NotAuthorized:
               LogProvider.Add(LogProvider.LogEntryType.Error, "Usuário não autorizado, conexão terminada.");
               HTTPClient.Logout();
               HTTPDaemon.DisconnectClients();
@@ -477,7 +477,7 @@ namespace Vellanex.Dallarel
               Disconnected = true;
               LogProvider.Add(LogProvider.LogEntryType.Error, "Usuário desconectado, tentando reestabelecer conexão.");
               break;
-            case HTTPClient.RealtimeConnectionStatus.Open:
+            case HTTPClient.RealtimeConnectionStatus.Online:
               if (Disconnected)
               {
                 Disconnected = false;
@@ -493,7 +493,7 @@ namespace Vellanex.Dallarel
 
     /// <summary>
     /// The network logout runs on the thread pool so the UI does not block. The UI switches to
-    /// Closed at once, before the logout has finished.
+    /// NotAuthorized at once, before the logout has finished.
     /// </summary>
     private void DoLogout()
     {
@@ -503,7 +503,7 @@ namespace Vellanex.Dallarel
         HTTPDaemon.DisconnectClients();
         LogProvider.Add(LogProvider.LogEntryType.Success, "Logout efetuado.");
       });
-      UpdateLoginState(HTTPClient.RealtimeConnectionStatus.Closed);
+      UpdateLoginState(HTTPClient.RealtimeConnectionStatus.NotAuthorized);
     }
 
     /// <summary>
@@ -520,7 +520,7 @@ namespace Vellanex.Dallarel
       if (w.OfflineMode)
         UpdateLoginState(Vellanex.Lib.Delivery.HTTP.Client.HTTPClient.RealtimeConnectionStatus.Offline);
       else if (logged)
-        UpdateLoginState(Vellanex.Lib.Delivery.HTTP.Client.HTTPClient.RealtimeConnectionStatus.Open);
+        UpdateLoginState(Vellanex.Lib.Delivery.HTTP.Client.HTTPClient.RealtimeConnectionStatus.Online);
       else
         App.Current.Shutdown(0);
     }
