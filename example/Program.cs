@@ -19,12 +19,26 @@ namespace Example
     {
         public static void Main(string[] args)
         {
-            LogProvider.LogEntries.CollectionChanged += delegate(object sender, NotifyCollectionChangedEventArgs e)
+            LogProvider.LogEntries.CollectionChanged += PrintEntries;
+            try
             {
-                foreach (LogProvider.LogEntry entry in e.NewItems)
-                    Console.WriteLine("{0:HH:mm:ss} {1}: {2}", entry.Time, entry.Type, entry.Text);
-            };
+                Start(args);
+            }
+            finally
+            {
+                // Mono aborts the daemon's thread at exit, which it would log.
+                LogProvider.LogEntries.CollectionChanged -= PrintEntries;
+            }
+        }
 
+        private static void PrintEntries(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (LogProvider.LogEntry entry in e.NewItems)
+                Console.WriteLine("{0:HH:mm:ss} {1}: {2}", entry.Time, entry.Type, entry.Text);
+        }
+
+        private static void Start(string[] args)
+        {
             // The settings' defaults, and the data folder with its CACHE and LOG folders.
             Config.Datafolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.Combine("Vellanex", Path.Combine("Dallarel", "TZDataCenter")));
             Directory.CreateDirectory(Path.Combine(Config.Datafolder, "CACHE"));

@@ -15,7 +15,12 @@ namespace Vellanex.Dallarel {
       ServicePointManager.DefaultConnectionLimit = 512;
 
       if (SingleApplication.Run()) {
-        Checker.UpdatePending();
+        // The update dialogs come before the main window: closing them must not end the
+        // application. An update that was applied has already asked it to shut down.
+        this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+        if (Checker.UpdatePending())
+          return;
+        this.ShutdownMode = ShutdownMode.OnLastWindowClose;
         AppDomain.CurrentDomain.SetData("Logged", false);
         var appwindow = new Vellanex.Dallarel.MainWindow();
 

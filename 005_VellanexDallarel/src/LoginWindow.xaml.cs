@@ -89,7 +89,7 @@ namespace Vellanex.Dallarel
                 {
                     Logged = false;
 
-                    // Both clients get the same proxy. Clearing it otherwise drops a proxy left
+                    // The delivery client gets the proxy. Clearing it otherwise drops a proxy left
                     // from an earlier attempt.
                     if (Dallarel.Properties.Settings.Default.ProxyEnabled)
                     {
