@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
+using HistoryCaching;
 using Vellanex.Dallarel;
 using Vellanex.Lib.Delivery.HTTP.Client;
 using Xunit;
@@ -14,14 +16,22 @@ namespace Tests
     /// HTTPClient logged in to the delivery server as the login dialog leaves it.
     /// </summary>
     [Collection("Delivery")]
-    public class DaemonTests
+    public class DaemonTests : IDisposable
     {
         private readonly DeliveryFixture fixture;
 
+        /// <summary>Each test keeps its history cache in a data folder of its own.</summary>
         public DaemonTests(DeliveryFixture fixture)
         {
             this.fixture = fixture;
             fixture.LogIn();
+            Config.Datafolder = Path.Combine(Path.GetTempPath(), "tzdc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(Config.Datafolder, "CACHE"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Config.Datafolder, true);
         }
 
         private string Get(string command)
@@ -33,6 +43,11 @@ namespace Tests
         private string Login()
         {
             return Get("login?product=guid&version=1.0.0.0&description=Testes");
+        }
+
+        private string[] History(string id, string from, string to, int maxbars = 0)
+        {
+            return Get("gethistory?id=" + id + "&symbol=PETR4&from=" + from + "&to=" + to + "&size=1440&maxbars=" + maxbars).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static HttpStatusCode StatusOf(Action call, out string text)
@@ -48,12 +63,30 @@ namespace Tests
             return new StreamReader(new TimedOutWebClient().OpenRead(fixture.DataCenter + "/getrealtime?id=" + id));
         }
 
-        [Fact]
-        public void Login_opens_a_session()
+        /// <summary>
+        /// The stream's lines until done holds or the stream ends (a last null line), read for five
+        /// seconds at the most: the data center's keep-alive lines never let a read time out.
+        /// </summary>
+        private static List<string> ReadUntil(StreamReader stream, Func<List<string>, bool> done)
         {
-            string id = Login();
-            Assert.Matches("^[0-9a-f]{32}$", id);
-            Get("logout?id=" + id);
+            List<string> lines = new List<string>();
+            Task.Run(() =>
+            {
+                string line = "";
+                while (line != null && !done(lines))
+                {
+                    line = stream.ReadLine();
+                    lock (lines)
+                        lines.Add(line);
+                }
+            }).Wait(TimeSpan.FromSeconds(5));
+            lock (lines)
+                return new List<string>(lines);
+        }
+
+        private static bool Has(List<string> lines, string prefix, int count = 1)
+        {
+            return lines.Count(l => l.StartsWith(prefix)) >= count;
         }
 
         [Fact]
@@ -82,7 +115,7 @@ namespace Tests
         public void Gethistory_answers_the_bars_and_keeps_them_in_the_cache()
         {
             string id = Login();
-            string[] lines = Get("gethistory?id=" + id + "&symbol=PETR4&from=2008-01-01&to=2008-02-28&size=1440&maxbars=0").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = History(id, "2008-01-01", "2008-02-28");
             Get("logout?id=" + id);
 
             Assert.Equal(40, lines.Length);
@@ -92,14 +125,52 @@ namespace Tests
         }
 
         [Fact]
-        public void Subscriptions_answer_as_the_delivery_server_registers_them()
+        public void Gethistory_fetches_the_older_bars_the_cache_lacks_and_refreshes_only_its_newest()
         {
             string id = Login();
-            Assert.Equal("RT OK", Get("rt_order_symb?id=" + id + "&symbol=PETR4,IBOV"));
-            Assert.Equal("RT MINIBOOK OK", Get("rt_mini_symb?id=" + id + "&symbol=PETR4@2"));
-            Assert.Equal("OK", Get("rt_order_symb_remove?id=" + id + "&symbol=PETR4,IBOV"));
-            Assert.Equal("OK", Get("rt_mini_symb_remove?id=" + id + "&symbol=PETR4"));
+            History(id, "2008-02-01", "2008-02-28");
+            CacheProvider cache = new CacheProvider(Path.Combine(Config.Datafolder, "CACHE"));
+            List<HTTPClient.Bar> cached = cache.Load("PETR4", "1440", false);
+            cached.ForEach(b => b.Close = 1m);
+            cache.Merge(cached, new List<HTTPClient.Bar>(), new List<HTTPClient.Bar>(), "PETR4", "1440", false);
+
+            string[] closes = History(id, "2008-01-01", "2008-02-28").Select(l => l.Split(';')[4]).ToArray();
             Get("logout?id=" + id);
+
+            Assert.Equal(40, closes.Length);
+            Assert.Equal("83,79", closes[0]);
+            Assert.Equal(new[] { "1", "78,31", "77,27" }, closes.Skip(37));
+            List<HTTPClient.Bar> saved = cache.Load("PETR4", "1440", false);
+            Assert.Equal(40, saved.Count);
+            Assert.Equal(new DateTime(2008, 1, 2), saved.Last().Date);
+        }
+
+        [Fact]
+        public void Subscriptions_end_with_their_removal_and_answer_the_users_access()
+        {
+            DeliveryFixture.StartRealtime();
+            string id = Login();
+            string other = Login();
+            Get("rt_order_symb?id=" + other + "&symbol=INDFUT");
+            Get("rt_mini_symb?id=" + other + "&symbol=INDFUT");
+            Assert.Equal("RT OK", Get("rt_order_symb?id=" + id + "&symbol=PETR4,INDFUT"));
+            Assert.Equal("RT MINIBOOK OK", Get("rt_mini_symb?id=" + id + "&symbol=INDFUT@2"));
+            Get("rt_order_symb_remove?id=" + id + "&symbol=PETR4,INDFUT");
+            Get("rt_mini_symb_remove?id=" + id + "&symbol=INDFUT");
+            List<string> lines;
+            using (StreamReader stream = OpenStream(id))
+                lines = ReadUntil(stream, l => Has(l, "TS=", 2));
+            Get("logout?id=" + id);
+            Get("logout?id=" + other);
+            HTTPClient.StopRealtime();
+
+            Assert.True(Has(lines, "TS=", 2));
+            Assert.DoesNotContain(lines, l => l.Contains("INDFUT"));
+
+            fixture.LogIn("atrasado");
+            string late = Login();
+            Assert.Equal("DL OK", Get("rt_order_symb?id=" + late + "&symbol=PETR4"));
+            Get("logout?id=" + late);
         }
 
         [Fact]
@@ -107,21 +178,23 @@ namespace Tests
         {
             DeliveryFixture.StartRealtime();
             string id = Login();
-            List<string> lines = new List<string>();
+            string other = Login();
+            Get("rt_order_symb?id=" + other + "&symbol=PETR4");
+            List<string> lines;
             using (StreamReader stream = OpenStream(id))
             {
                 Get("rt_order_symb?id=" + id + "&symbol=INDFUT");
                 Get("rt_mini_symb?id=" + id + "&symbol=INDFUT");
-                while (!(lines.Any(l => l.StartsWith("FT=INDFUT;")) && lines.Any(l => l.StartsWith("FM=INDFUT;"))))
-                    lines.Add(stream.ReadLine());
+                lines = ReadUntil(stream, l => Has(l, "FT=INDFUT;") && Has(l, "FM=INDFUT;") && Has(l, "TS=", 2));
             }
             Get("logout?id=" + id);
+            Get("logout?id=" + other);
             HTTPClient.StopRealtime();
 
             Assert.Contains(lines, l => l.StartsWith("FT=INDFUT;2008-02-28;10:00:03;64100;64150;64420;64010;64385;5;120340;321925;") && l.EndsWith(";880;881;"));
             Assert.Contains("FM=INDFUT;A;1=(64390:4:25:64385:2:10);2=(64395:2:8:64380:5:31)", lines);
-            Assert.DoesNotContain(lines, l => l.Contains("PETR4"));
             Assert.Contains(lines, l => l.StartsWith("TS=2008-02-28;10:00:00"));
+            Assert.DoesNotContain(lines, l => l.Contains("PETR4"));
         }
 
         [Fact]
@@ -144,7 +217,7 @@ namespace Tests
         public void An_offline_session_is_local_and_reads_history_from_the_cache_alone()
         {
             string online = Login();
-            Get("gethistory?id=" + online + "&symbol=PETR4&from=2008-02-01&to=2008-02-29&size=1440&maxbars=0");
+            History(online, "2008-02-01", "2008-02-29");
             Get("logout?id=" + online);
 
             string id = HTTPClient.Id;
@@ -154,14 +227,14 @@ namespace Tests
             Assert.EndsWith(",LOCAL", local);
 
             string session = local.Split(',')[0];
-            string[] cached = Get("gethistory?id=" + session + "&symbol=PETR4&from=2008-02-25&to=2008-02-28&size=1440&maxbars=2").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            string notCached = Get("gethistory?id=" + session + "&symbol=PETR4&from=2007-12-01&to=2007-12-28&size=1440&maxbars=0");
+            string[] cached = History(session, "2008-02-25", "2008-02-28", 2);
+            string[] notCached = History(session, "2007-12-01", "2007-12-28");
             Get("logout?id=" + local);
 
             Assert.Equal(2, cached.Length);
             Assert.StartsWith("27/02/2008", cached[0]);
             Assert.StartsWith("28/02/2008", cached[1]);
-            Assert.Equal("", notCached);
+            Assert.Empty(notCached);
         }
 
         [Fact]
@@ -169,11 +242,14 @@ namespace Tests
         {
             string first = Login();
             string second = Login();
-            StreamReader stream = OpenStream(first);
+            List<string> lines;
+            using (StreamReader stream = OpenStream(first))
+            {
+                HTTPDaemon.DisconnectClients();
+                lines = ReadUntil(stream, l => false);
+            }
 
-            HTTPDaemon.DisconnectClients();
-
-            Assert.EndsWith("SESSION_CLOSED", stream.ReadToEnd().Trim());
+            Assert.Equal(new[] { "SESSION_CLOSED", null }, lines.Where(l => l != ""));
             string text;
             Assert.Equal(HttpStatusCode.Unauthorized, StatusOf(() => Get("getsymbols?id=" + second + "&pattern="), out text));
         }

@@ -13,7 +13,7 @@ namespace Tests
 {
     /// <summary>
     /// The delivery server stand-in on a free loopback port, reached through TZDELIVERY, and the
-    /// data center's HTTP daemon on another, with its data folder in a temporary folder.
+    /// data center's HTTP daemon on another.
     /// HTTPClient and HTTPDaemon are static: one of each per test run.
     /// </summary>
     public class DeliveryFixture : IDisposable
@@ -35,8 +35,6 @@ namespace Tests
             TimezoneCache.Initialize(Url + "/tz/files/timezones.xml", null);
 
             Config.HTTPPort = FreePort();
-            Config.Datafolder = Path.Combine(Path.GetTempPath(), "tzdc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(Config.Datafolder, "CACHE"));
             HTTPDaemon.Run();
             AppDomain.CurrentDomain.SetData("Logged", true);
         }
@@ -72,7 +70,6 @@ namespace Tests
         {
             HTTPClient.StopRealtime();
             Server.Stop();
-            Directory.Delete(Config.Datafolder, true);
         }
     }
 

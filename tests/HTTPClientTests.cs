@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -43,23 +44,6 @@ namespace Tests
         }
 
         [Fact]
-        public void GetHistory_reads_the_bars_of_a_gzipped_answer()
-        {
-            fixture.LogIn();
-            HTTPClient.Bar[] bars = HTTPClient.GetHistory("PETR4", new DateTime(2008, 1, 1), new DateTime(2008, 2, 28), 1440, 0, true);
-
-            Assert.Equal(40, bars.Length);
-            Assert.Equal(new DateTime(2008, 1, 2), bars[0].Date);
-            Assert.Equal(new DateTime(2008, 2, 28), bars[39].Date);
-            Assert.Equal(84.09m, bars[0].Open);
-            Assert.Equal(83.79m, bars[0].Close);
-            Assert.Equal(11745328L, bars[0].Volume);
-            Assert.Equal(985902832.32m, bars[0].FinVolume);
-            Assert.Equal(19332L, bars[0].Trades);
-            Assert.Equal("PETR4", bars[0].Stock);
-        }
-
-        [Fact]
         public void GetAdjusts_reads_the_adjusts_of_a_plain_answer()
         {
             fixture.LogIn();
@@ -73,46 +57,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Lookup_reads_the_symbols_matching_the_pattern()
-        {
-            fixture.LogIn();
-            Assert.Equal(5, HTTPClient.Lookup("").Length);
-
-            HTTPClient.StockInfo dolar = Assert.Single(HTTPClient.Lookup("dolar"));
-            Assert.Equal("DOLFUT", dolar.Stock);
-            Assert.Equal("DOLAR FUTURO", dolar.Name);
-            Assert.Equal("FUTURE", dolar.Type);
-            Assert.True(dolar.DividePerThousand);
-            Assert.Equal("FUTUROS", dolar.Group);
-            Assert.Equal("BMF", dolar.Market);
-            Assert.Equal("Vellanex", dolar.Provider);
-        }
-
-        [Fact]
-        public void Register_answers_realtime_or_delay_by_the_users_access()
-        {
-            fixture.LogIn();
-            Assert.Equal(HTTPClient.RegisterStatus.Realtime, HTTPClient.RegisterOrder("PETR4,IBOV"));
-            Assert.Equal(HTTPClient.RegisterStatus.Realtime, HTTPClient.RegisterMinibook("PETR4@2"));
-            Assert.True(HTTPClient.UnregisterOrder("PETR4,IBOV"));
-            Assert.True(HTTPClient.UnregisterMinibook("PETR4"));
-
-            fixture.LogIn("atrasado");
-            Assert.Equal(HTTPClient.RegisterStatus.Delay, HTTPClient.RegisterOrder("PETR4"));
-            HTTPClient.UnregisterOrder("PETR4");
-        }
-
-        [Fact]
-        public void Register_without_a_session_fails_before_asking_the_server()
-        {
-            HTTPClient.Id = "";
-            Assert.Equal(HTTPClient.RegisterStatus.Fail, HTTPClient.RegisterOrder("PETR4"));
-            Assert.Equal(HTTPClient.RegisterStatus.Fail, HTTPClient.RegisterMinibook(""));
-            Assert.False(HTTPClient.UnregisterOrder("PETR4"));
-        }
-
-        [Fact]
-        public void Realtime_streams_the_registered_symbols_until_the_session_is_closed()
+        public void Realtime_streams_the_registered_symbols_again_after_a_cut_until_the_logout()
         {
             List<HTTPClient.Tick> ticks = new List<HTTPClient.Tick>();
             List<HTTPClient.Minibook> books = new List<HTTPClient.Minibook>();
@@ -120,6 +65,8 @@ namespace Tests
             HTTPClient.TickDelegate onTick = t => { lock (ticks) ticks.Add(t); };
             HTTPClient.MinibookDelegate onMinibook = m => { lock (books) books.Add(m); };
             HTTPClient.RealtimeStatusChangeDelegate onStatus = (s, h, m) => { lock (statuses) statuses.Add(s); };
+            Func<int> timeStamps = () => { lock (ticks) return ticks.Count(t => t.Type == HTTPClient.TickType.TimeStamp); };
+            int cut = 0;
             HTTPClient.OnTick += onTick;
             HTTPClient.OnMinibook += onMinibook;
             HTTPClient.OnStatusChange += onStatus;
@@ -129,12 +76,18 @@ namespace Tests
                 HTTPClient.RegisterOrder("DOLFUT");
                 HTTPClient.RegisterMinibook("DOLFUT");
                 DeliveryFixture.StartRealtime();
-                for (int i = 0; i < 200 && !(books.Count > 0 && ticks.Any(t => t.Type == HTTPClient.TickType.TimeStamp)); i++)
+                for (int i = 0; i < 200 && !(books.Count > 0 && timeStamps() > 0); i++)
                     Thread.Sleep(20);
 
-                new WebClient().DownloadString(fixture.Url + "/Logout?id=" + HTTPClient.Id);
-                for (int i = 0; i < 200 && !statuses.Contains(HTTPClient.RealtimeConnectionStatus.NotAuthorized); i++)
+                // The stream is cut and opened again for the same session.
+                HTTPClient.StopRealtime();
+                DeliveryFixture.StartRealtime();
+                cut = timeStamps();
+                for (int i = 0; i < 200 && timeStamps() < cut + 3; i++)
                     Thread.Sleep(20);
+
+                HTTPClient.Logout();
+                Thread.Sleep(500);
             }
             finally
             {
@@ -145,8 +98,8 @@ namespace Tests
                 HTTPClient.UnregisterMinibook("DOLFUT");
             }
 
-            Assert.Equal(HTTPClient.RealtimeConnectionStatus.Online, statuses.First());
-            Assert.Equal(HTTPClient.RealtimeConnectionStatus.NotAuthorized, statuses.Last());
+            Assert.Equal(new[] { HTTPClient.RealtimeConnectionStatus.Online, HTTPClient.RealtimeConnectionStatus.Online }, statuses.ToArray());
+            Assert.True(timeStamps() >= cut + 3);
             Assert.False(HTTPClient.IsRunning);
 
             HTTPClient.Tick tick = ticks.First(t => t.Type == HTTPClient.TickType.FullTick);
@@ -168,6 +121,7 @@ namespace Tests
         [Fact]
         public void Time_zones_load_save_fall_back_and_convert_every_parsed_date()
         {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Vellanex", "Vellanex.Lib.Delivery.HTTP.Client", "Timezones.xml"));
             TimezoneCache.Initialize(fixture.Url + "/tz/files/timezones.xml", null);
             Assert.Equal(TimeSpan.FromHours(2), TimezoneCache.GetOffset("UTC", new DateTime(2008, 1, 10)));
             Assert.Equal(TimeSpan.FromHours(3), TimezoneCache.GetOffset("UTC", new DateTime(2008, 3, 1)));

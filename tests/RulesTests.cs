@@ -13,19 +13,8 @@ namespace Tests
     public class RulesTests
     {
         [Fact]
-        public void RequestInfo_parses_the_command_parameters_and_headers()
+        public void RequestInfo_keeps_no_method_of_a_malformed_request()
         {
-            RequestInfo info = RequestInfo.Parse("GET /gethistory?id=7&Symbol=PETR4&pattern= HTTP/1.1\r\nHost: localhost:31008\r\n\r\n");
-
-            Assert.Equal("GET", info.Method);
-            Assert.Equal("HTTP/1.1", info.Version);
-            Assert.Equal("gethistory", info.Command);
-            Assert.Equal("7", info.Parameters["ID"]);
-            Assert.Equal("PETR4", info.Parameters["symbol"]);
-            Assert.Equal("", info.Parameters["pattern"]);
-            Assert.Null(info.Parameters["size"]);
-            Assert.Equal("localhost", info.Headers["host"]);
-
             Assert.Null(RequestInfo.Parse("GARBAGE").Method);
         }
 

@@ -16,9 +16,10 @@ namespace Vellanex.Dallarel {
 
       if (SingleApplication.Run()) {
         // The update dialogs come before the main window: closing them must not end the
-        // application. An update that was applied has already asked it to shut down.
+        // application. An update that was accepted has asked it to shut down, even when its
+        // download failed, and then start-up stops here.
         this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-        if (Checker.UpdatePending())
+        if (Checker.UpdatePending() || Vellanex.Dallarel.MainWindow.BypassCloseDialog)
           return;
         this.ShutdownMode = ShutdownMode.OnLastWindowClose;
         AppDomain.CurrentDomain.SetData("Logged", false);

@@ -1,4 +1,4 @@
-// Stand-in for the remote delivery server (the history.example servers and their getserver) that
+// Stand-in for the remote delivery server (the history.example servers) that
 // HTTPClient talks to, written from HTTPClient's calls. It serves, from its own data folder: users
 // (user;password;RT or DL), symbols, history bars, adjusts, a realtime stream that replays stored
 // tick and minibook lines, and the time zone file.
@@ -97,7 +97,6 @@ namespace DeliveryServer
                     case "logout":
                         lock (sessions)
                             sessions.Remove(session.Id);
-                        session.Closed = true;
                         Answer(response, HttpStatusCode.OK, "OK");
                         break;
                     case "getsymbols":
@@ -198,7 +197,8 @@ namespace DeliveryServer
         /// <summary>
         /// Replays the stored realtime lines in a loop as an event stream: each line goes only to a
         /// session subscribed to its symbol (TS= lines to all), an empty line keeps an idle stream
-        /// open, and a session that ends gets SESSION_CLOSED.
+        /// open. A session that logs out sees its stream end, one that the server ends gets
+        /// SESSION_CLOSED, and a failed write ends only the stream.
         /// </summary>
         private void Realtime(HttpListenerResponse response, Session session)
         {
@@ -209,7 +209,7 @@ namespace DeliveryServer
             DateTime lastWrite = DateTime.Now;
             try
             {
-                for (int i = 0; !session.Closed; i = (i + 1) % lines.Length)
+                for (int i = 0; !session.Closed && LoggedIn(session); i = (i + 1) % lines.Length)
                 {
                     Thread.Sleep(ReplayDelay);
                     string line = lines[i];
@@ -226,13 +226,20 @@ namespace DeliveryServer
                         Write(output, "\n");
                     lastWrite = DateTime.Now;
                 }
-                Write(output, "data: SESSION_CLOSED\n\n");
+                if (session.Closed)
+                    Write(output, "data: SESSION_CLOSED\n\n");
                 output.Close();
             }
             catch (Exception)
             {
-                session.Closed = true;
+                response.Abort();
             }
+        }
+
+        private bool LoggedIn(Session session)
+        {
+            lock (sessions)
+                return sessions.ContainsKey(session.Id);
         }
 
         private static void Write(Stream output, string text)

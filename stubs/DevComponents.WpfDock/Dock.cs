@@ -65,7 +65,7 @@ namespace DevComponents.WpfDock
         }
     }
 
-    /// <summary>A dockable window: a header and its content.</summary>
+    /// <summary>A dockable window: its content, filling the window; a group's tab shows its header.</summary>
     public class DockWindow : HeaderedContentControl
     {
         public bool CanClose { get; set; }
@@ -82,6 +82,7 @@ namespace DevComponents.WpfDock
         public DockWindow()
         {
             CanClose = true;
+            Template = new ControlTemplate(typeof(DockWindow)) { VisualTree = new FrameworkElementFactory(typeof(ContentPresenter)) };
         }
 
         /// <summary>Takes the window out of its group or panel and tells of it.</summary>

@@ -1069,12 +1069,12 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void InitTimezone()
         {
+            if (TimezoneKey == "")
+            {
+                TimezoneKey = TimeZones.TimeZoneEntry.GetCurrentZoneId();
+            }
             if (string.IsNullOrEmpty(TimezoneCache.XmlContent))
             {
-                if (TimezoneKey == "")
-                {
-                    TimezoneKey = TimeZones.TimeZoneEntry.GetCurrentZoneId();
-                }
                 TimezoneCache.Initialize(TimezoneCache.SourceUrl, Proxy);
             }
            
