@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using HistoryCaching;
 using Vellanex.Dallarel;
@@ -195,6 +197,26 @@ namespace Tests
             Assert.Contains("FM=INDFUT;A;1=(64390:4:25:64385:2:10);2=(64395:2:8:64380:5:31)", lines);
             Assert.Contains(lines, l => l.StartsWith("TS=2008-02-28;10:00:00"));
             Assert.DoesNotContain(lines, l => l.Contains("PETR4"));
+        }
+
+        [Fact]
+        public void ClienteVellanex_stops_reading_the_realtime_stream_once_its_session_ends()
+        {
+            string id = Login();
+            ClienteVellanex.UrlTemplates.Realtime_Template = fixture.DataCenter + "/getrealtime?id={0}";
+            MethodInfo realtimeLoop = typeof(ClienteVellanex.Parser).Assembly.GetType("ClienteVellanex.Program").GetMethod("RealtimeLoop", BindingFlags.NonPublic | BindingFlags.Static);
+            Exception error = null;
+            Thread loop = new Thread(p =>
+            {
+                try { realtimeLoop.Invoke(null, new[] { p }); }
+                catch (Exception e) { error = e; }
+            }) { IsBackground = true };
+            loop.Start(new[] { id });
+            Thread.Sleep(1000);
+            Get("logout?id=" + id);
+
+            Assert.True(loop.Join(TimeSpan.FromSeconds(5)));
+            Assert.Null(error);
         }
 
         [Fact]

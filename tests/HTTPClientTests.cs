@@ -20,6 +20,15 @@ namespace Tests
             this.fixture = fixture;
         }
 
+        /// <summary>A proxy that this machine's addresses go through too, unlike WebProxy's.</summary>
+        private class ProxyOfEveryAddress : IWebProxy
+        {
+            public Uri Address;
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return Address; }
+            public bool IsBypassed(Uri host) { return false; }
+        }
+
         [Fact]
         public void Login_takes_the_session_id_or_the_servers_user_message()
         {
@@ -31,6 +40,17 @@ namespace Tests
             fixture.LogIn();
             Assert.NotEqual("", HTTPClient.Id);
             Assert.Equal("", HTTPClient.LastErrorMessage);
+
+            // The login goes through the proxy, as every other call does.
+            HTTPClient.Proxy = new ProxyOfEveryAddress { Address = new Uri("http://127.0.0.1:" + DeliveryFixture.FreePort()) };
+            try
+            {
+                Assert.False(HTTPClient.Login("demo", "demo", "", "1.0"));
+            }
+            finally
+            {
+                HTTPClient.Proxy = null;
+            }
         }
 
         [Fact]
@@ -86,6 +106,15 @@ namespace Tests
                 for (int i = 0; i < 200 && timeStamps() < cut + 3; i++)
                     Thread.Sleep(20);
 
+                // The server ends the stream of a session logged out elsewhere: it is opened
+                // again for the session that replaced it.
+                string first = HTTPClient.Id;
+                fixture.LogIn();
+                using (WebClient client = new WebClient())
+                    client.DownloadString(fixture.Url + "/Logout?id=" + first);
+                for (int i = 0; i < 200 && statuses.Count < 3; i++)
+                    Thread.Sleep(20);
+
                 HTTPClient.Logout();
                 Thread.Sleep(500);
             }
@@ -98,7 +127,7 @@ namespace Tests
                 HTTPClient.UnregisterMinibook("DOLFUT");
             }
 
-            Assert.Equal(new[] { HTTPClient.RealtimeConnectionStatus.Online, HTTPClient.RealtimeConnectionStatus.Online }, statuses.ToArray());
+            Assert.Equal(new[] { HTTPClient.RealtimeConnectionStatus.Online, HTTPClient.RealtimeConnectionStatus.Online, HTTPClient.RealtimeConnectionStatus.Online }, statuses.ToArray());
             Assert.True(timeStamps() >= cut + 3);
             Assert.False(HTTPClient.IsRunning);
 
@@ -145,13 +174,34 @@ namespace Tests
         }
 
         [Fact]
-        public void A_server_that_cannot_be_reached_gives_empty_answers_and_its_error()
+        public void A_server_that_cannot_be_reached_or_refuses_gives_empty_answers_and_its_error()
         {
             fixture.LogIn();
             HTTPClient.URLchace = "http://127.0.0.1:" + DeliveryFixture.FreePort();
             Assert.Empty(HTTPClient.GetHistory("PETR4", new DateTime(2008, 1, 1), new DateTime(2008, 2, 28), 1440, 0, true));
             Assert.Equal(HttpStatusCode.Unused, HTTPClient.LastStatusCode);
             Assert.NotEqual("", HTTPClient.LastErrorMessage);
+
+            // A refusal with no text.
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(HTTPClient.URLchace + "/");
+            listener.Start();
+            listener.BeginGetContext(r =>
+            {
+                HttpListenerResponse response = listener.EndGetContext(r).Response;
+                response.StatusCode = 401;
+                response.Close();
+            }, null);
+            try
+            {
+                Assert.Empty(HTTPClient.Lookup(""));
+                Assert.Equal(HttpStatusCode.Unauthorized, HTTPClient.LastStatusCode);
+                Assert.Equal("Dados inválidos", HTTPClient.LastErrorMessage);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
     }
 }

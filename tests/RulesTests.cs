@@ -13,9 +13,10 @@ namespace Tests
     public class RulesTests
     {
         [Fact]
-        public void RequestInfo_keeps_no_method_of_a_malformed_request()
+        public void RequestInfo_keeps_no_method_of_a_malformed_request_and_whole_header_values()
         {
             Assert.Null(RequestInfo.Parse("GARBAGE").Method);
+            Assert.Equal("127.0.0.1:31008", RequestInfo.Parse("GET /login HTTP/1.1" + Environment.NewLine + "Host: 127.0.0.1:31008").Headers["Host"]);
         }
 
         private static HTTPClient.Bar Bar(int day, decimal close)

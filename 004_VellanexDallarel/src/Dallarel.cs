@@ -76,11 +76,12 @@ internal class NativeLoader
      {
      }
 
-     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
      internal static void EnsureNativeLoaded()
      {
           // The guard makes every later call return at once, so the module scan below runs at most
-          // once per process, whichever type triggers it first.
+          // once per process, whichever type triggers it first. Calls are serialized, so a second
+          // thread waits until the first one's scan has finished.
           if (isInitialized)
                return;
 
@@ -110,8 +111,9 @@ internal class NativeLoader
                          // Only the first module whose file name matches is used. The return after
                          // the native calls ends the scan, whatever their outcome.
                          System.IntPtr baseAddress = GetModuleBaseAddress(GetModuleAt(GetModules(process), index));
-                         // The base address is handed to the native entry points as a 32-bit int.
-                         int address = baseAddress.ToInt32();
+                         // The base address is handed to the native entry points as a 32-bit int:
+                         // in a 64-bit process only its low 32 bits.
+                         int address = (int)baseAddress.ToInt64();
 
                          // g is tried first. f is called only when g throws DllNotFoundException,
                          // so a failure of another kind from g is not caught here and skips f.
@@ -151,6 +153,7 @@ internal class NativeLoader
 
                          // This return runs after the matching module, whether the native load
                          // worked or not. Modules after the first match are never inspected.
+                         process.Dispose();
                          return;
                     }
                }
@@ -158,6 +161,7 @@ internal class NativeLoader
                {
                }
           }
+          process.Dispose();
      }
 
      [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

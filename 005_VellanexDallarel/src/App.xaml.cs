@@ -16,8 +16,8 @@ namespace Vellanex.Dallarel {
 
       if (SingleApplication.Run()) {
         // The update dialogs come before the main window: closing them must not end the
-        // application. An update that was accepted has asked it to shut down, even when its
-        // download failed, and then start-up stops here.
+        // application. An update whose installer was started has asked it to shut down, and then
+        // start-up stops here.
         this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
         if (Checker.UpdatePending() || Vellanex.Dallarel.MainWindow.BypassCloseDialog)
           return;

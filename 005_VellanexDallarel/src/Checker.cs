@@ -31,14 +31,16 @@ namespace Vellanex.Dallarel
             //Precisa do try/catch pois o testador faz acesso a URL
             try
             {                
-                WebClient wc = new WebClient();
-                
-                if (HTTPClient.Proxy != null)
+                string SpecData;
+                using (WebClient wc = new WebClient())
                 {
-                    wc.Proxy = HTTPClient.Proxy;
-                }   
-                
-                string SpecData = wc.DownloadString(UpdateSpecURL);
+                    if (HTTPClient.Proxy != null)
+                    {
+                        wc.Proxy = HTTPClient.Proxy;
+                    }
+
+                    SpecData = wc.DownloadString(UpdateSpecURL);
+                }
                 
                 string[] Tokens = SpecData.Split('|');
                 if (Tokens.Length == 3)
@@ -53,7 +55,9 @@ namespace Vellanex.Dallarel
                     
                     if (_ExtractedVersionn.CompareTo(_CurrentVersion) > 0)
                     {
-                        return Checker.ProcessUpdate(_ExtractedShellLocation, _Mandatorio);                        
+                        bool updated = Checker.ProcessUpdate(_ExtractedShellLocation, _Mandatorio);
+                        UpdateTaskRunning = false;
+                        return updated;
                     }
                 }                                
             }
@@ -81,9 +85,13 @@ namespace Vellanex.Dallarel
                 bool retornav = DoUpdate(Url);
                 UpdatingWindow.MakeHide();
 
-                MainWindow.BypassCloseDialog = true;                
-                Application.Current.Shutdown();
-                
+                // Only an installer that was started shuts the application down.
+                if (retornav)
+                {
+                    MainWindow.BypassCloseDialog = true;
+                    Application.Current.Shutdown();
+                }
+
                 return retornav;
             }
             else

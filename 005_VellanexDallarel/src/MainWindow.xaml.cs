@@ -449,7 +449,7 @@ namespace Vellanex.Dallarel
             return;
           }
       }
-      chatButton.IsEnabled = true;
+      chatButton.IsEnabled = !ContentGroup.Items.OfType<DockWindow>().Any(dw => dw.Content is ChatControl);
       HelpFrame.Navigate(new Uri("http://help.datacenter.example/help/default.htm"));
     }
 
@@ -577,7 +577,9 @@ namespace Vellanex.Dallarel
 
     private void Application_Exit(object sender, ExitEventArgs e)
     {
-      DoLogout();
+      // Logs out on this thread: DoLogout would only queue it, and the process ends first.
+      HTTPClient.Logout();
+      HTTPDaemon.DisconnectClients();
 
       ShowTrayIcon(false);
       if (notifyIcon != null)

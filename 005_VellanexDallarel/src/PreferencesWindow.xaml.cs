@@ -103,6 +103,7 @@ namespace Vellanex.Dallarel
                         {
                             ErrorMessage.Text = "Autenticação requerida no proxy";
                         }
+                        res.Close();
                     }
                     else
                     {
@@ -112,6 +113,10 @@ namespace Vellanex.Dallarel
                 catch
                 {
                     ErrorMessage.Text = "Servidor proxy inadequado. Favor verificar o endereço e a porta do servidor.";
+                }
+                finally
+                {
+                    wc.Dispose();
                 }
             }
 

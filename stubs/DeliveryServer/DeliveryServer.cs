@@ -81,7 +81,9 @@ namespace DeliveryServer
                 }
                 if (command == "login")
                 {
-                    Login(response, query["username"], query["password"]);
+                    // The credentials come in the POST body, never in the address.
+                    System.Collections.Specialized.NameValueCollection form = System.Web.HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    Login(response, form["username"], form["password"]);
                     return;
                 }
                 Session session;

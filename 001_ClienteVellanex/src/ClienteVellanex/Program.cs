@@ -405,7 +405,8 @@ namespace ClienteVellanex
 
 			Console.WriteLine("Digite fim para terminar:");
 
-			while (Console.ReadLine().ToLower() != "fim") ;
+			// The end of the input ends the sample as fim does.
+			while ((Console.ReadLine() ?? "fim").ToLower() != "fim") ;
 			//this is considered baaad coding idea
 
 			if (!string.IsNullOrEmpty(LoginId))
@@ -444,13 +445,15 @@ namespace ClienteVellanex
 					}
 
 					// Always true on the running thread, so this loop only ends through an
-					// exception or process exit. Being a background thread, it is torn down when
-					// Main returns.
+					// exception, the end of the stream or process exit. Being a background thread,
+					// it is torn down when Main returns.
 					while (Thread.CurrentThread.IsAlive)
 					{
 						string raw = sr.ReadLine();
-						// ReadLine returns null at end of stream, so after the server closes the
-						// stream this keeps spinning without blocking.
+						// ReadLine returns null at end of stream: the data center has ended the
+						// session, so its subscriptions are gone and the thread ends.
+						if (raw == null)
+							return;
 						if (string.IsNullOrEmpty(raw))
 							continue; //Idle, no data from DC, probably market doesn't have traded anything
 

@@ -38,16 +38,21 @@ namespace Timezones
 
             try
             {
-                System.Net.WebClient client = new System.Net.WebClient();
-                if (WebProxy != null)
+                using (System.Net.WebClient client = new System.Net.WebClient())
                 {
-                    client.Proxy = WebProxy;
+                    if (WebProxy != null)
+                    {
+                        client.Proxy = WebProxy;
+                    }
+
+                    XmlContent = client.DownloadString(url);
                 }
 
-                XmlContent = client.DownloadString(url);
-
                 System.IO.StringReader sr = new StringReader(XmlContent);
-                doc = new XPathDocument(XmlReader.Create(sr, settings));
+                using (XmlReader reader = XmlReader.Create(sr, settings))
+                {
+                    doc = new XPathDocument(reader);
+                }
 
                 // The file is written only after the download has parsed, so content that fails to
                 // parse never replaces the saved copy.
@@ -70,9 +75,9 @@ namespace Timezones
             {
                 XPathNavigator nav = doc.CreateNavigator();
 
-                // A new table is built and assigned up front, so readers may see it while it is
-                // still partly filled.
-                ZoneOffsets = new SortedList<string, SortedList<string, TimeSpan>>();
+                // A new table is built and assigned only once it is full, so readers never see it
+                // partly filled and a table that fails keeps the previous one.
+                SortedList<string, SortedList<string, TimeSpan>> zoneOffsets = new SortedList<string, SortedList<string, TimeSpan>>();
 
                 XPathExpression exp = nav.Compile("Zones/Zone");
                 XPathNodeIterator iter = nav.Select(exp);
@@ -92,7 +97,7 @@ namespace Timezones
                             string ts = iter.Current.GetAttribute("offset", "").Replace("+", "");
                             
                             // A repeated date within one zone throws out of LoadZones, because
-                            // this Add is not inside a try block.
+                            // this Add is not inside a try block; the previous table stays.
                             zoneDates.Add(date, TimeSpan.Parse(ts));
                         }
                         while (iter.Current.MoveToNext());
@@ -102,11 +107,12 @@ namespace Timezones
                     {
                         // When a zone name repeats, the first entry is kept and later ones are
                         // dropped.
-                        ZoneOffsets.Add(name, zoneDates);
+                        zoneOffsets.Add(name, zoneDates);
                     }
                     catch { }
                 }
-                
+
+                ZoneOffsets = zoneOffsets;
                 IsLoaded = true;
             }
         }

@@ -14,12 +14,16 @@ namespace Vellanex.Dallarel.Windows
 
         public static void MakeVisible()
         {            
+            // A closed window can't be shown again: each run after the first gets a new one.
+            if (uw == null)
+                uw = new UpdatingWindow();
             uw.Show();
         }
 
         public static void MakeHide()
         {
             uw.Close();
+            uw = null;
         }
     }
 }

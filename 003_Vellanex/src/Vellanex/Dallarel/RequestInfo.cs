@@ -57,8 +57,8 @@ namespace Vellanex.Dallarel {
                         string[] parameters = uriParams[1].Split('&');
 
                         foreach (string param in parameters) {
-                            // Only the text up to a second '=' is kept: "a=b=c" gives value "b".
-                            string[] parts = param.Split('=');
+                            // The value is all after the first '=': "a=b=c" gives value "b=c".
+                            string[] parts = param.Split(new char[] { '=' }, 2);
 
                             if (parts.Length > 1)
                                 requestInfo.Parameters.Add(parts[0].Trim(), parts[1].Trim());
@@ -72,8 +72,8 @@ namespace Vellanex.Dallarel {
                 int i;
 
                 for (i = 1; i < lines.Length; i++) {
-                    // Splitting at every colon cuts the value, so "Host: x:80" gives "x".
-                    string[] parts = lines[i].Split(':');
+                    // The value is all after the first colon, so "Host: x:80" gives "x:80".
+                    string[] parts = lines[i].Split(new char[] { ':' }, 2);
 
                     if (parts.Length > 1)
                         requestInfo.Headers.Add(parts[0].Trim(), parts[1].Trim());

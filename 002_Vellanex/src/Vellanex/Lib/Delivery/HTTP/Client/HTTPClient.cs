@@ -7,6 +7,7 @@ using System.Net;
 using System.Threading;
 using System.IO;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using Vellanex.Lib.Delivery.HTTP.Client.Properties;
 using Timezones;
 using System.IO.Compression;
@@ -108,8 +109,8 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                     wc.TimeoutTemplate = 5000;
                     try
                     {
-                        string geturl = string.Format(@"http://history.example/getserver?username={0}&password={1}&dual=2&product={2}", HttpUtility.UrlEncode(login), HttpUtility.UrlEncode(pwd), HttpUtility.UrlEncode(product));
-                        url = wc.DownloadString(geturl);
+                        string geturl = string.Format(@"http://history.example/getserver?dual=2&product={0}", HttpUtility.UrlEncode(product));
+                        url = Encoding.UTF8.GetString(wc.UploadValues(geturl, new NameValueCollection { { "username", login }, { "password", pwd } }));
                         Servers = url.Split(';');                      
                         CurrentServer++;
                         if (CurrentServer >= Servers.Length)
@@ -121,7 +122,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                         {
                             url = "http://" + url;
                         }
-                        Log(geturl.Replace("password=" + HttpUtility.UrlEncode(pwd), "password=***") + Environment.NewLine + url);
+                        Log(geturl + Environment.NewLine + url);
                     }
                     catch (Exception ex)
                     {
@@ -149,15 +150,15 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             LastStatusCode = HttpStatusCode.OK;
             SetURL(username, password, product,version);
             Hardware.GetEligibleSerial();
-            using (TimedOutWebClient wc = new TimedOutWebClient())
+            using (TimedOutWebClient wc = GetTimedOutWebClient())
             {
                 wc.TimeoutTemplate = 15000;
                 try
                 {
-                    string url = URL + string.Format(@"/Login?username={0}&password={1}&product={2}&version={3}", HttpUtility.UrlEncode(username), HttpUtility.UrlEncode(password), HttpUtility.UrlEncode(product), HttpUtility.UrlEncode(version));
-                    Id = wc.DownloadString(url);
+                    string url = URL + string.Format(@"/Login?product={0}&version={1}", HttpUtility.UrlEncode(product), HttpUtility.UrlEncode(version));
+                    Id = Encoding.UTF8.GetString(wc.UploadValues(url, new NameValueCollection { { "username", username }, { "password", password } }));
 
-                    Log(url.Replace("password=" + HttpUtility.UrlEncode(password), "password=***") + " -> " + Id);
+                    Log(url + " -> " + Id);
 
                     LastErrorMessage = "";
                     return true;
@@ -293,7 +294,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
 
             byte[] data = null;
             string url;
-            using (TimedOutWebClient wc = new TimedOutWebClient())
+            using (TimedOutWebClient wc = GetTimedOutWebClient())
             {
                 try
                 {
@@ -376,7 +377,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     url = URL + string.Format(@"/GETADJUSTS?id={0}&symbol={1}", HttpUtility.UrlEncode(Id), HttpUtility.UrlEncode(Stock));
                     data = wc.DownloadData(url);
-                    bool compress = wc.ResponseHeaders[HttpResponseHeader.Server].Contains("Microsoft-IIS");
+                    bool compress = (wc.ResponseHeaders[HttpResponseHeader.Server] ?? "").Contains("Microsoft-IIS");
                     if (compress)
                     {
                         data = UnGZip(data);
@@ -574,7 +575,11 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     string url = URL + @"/RT_ORDER_SYMB?id={0}&symbol={1}";
                     string geturl = string.Format(url, HttpUtility.UrlEncode(Id), HttpUtility.UrlEncode(Stock));
-                    string ret = GetWebClient().DownloadString(geturl);
+                    string ret;
+                    using (WebClient wc = GetWebClient())
+                    {
+                        ret = wc.DownloadString(geturl);
+                    }
                     if (ret.Contains("RT OK"))
                         return RegisterStatus.Realtime;
                     else if (ret.Contains("DL OK"))
@@ -606,7 +611,11 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     string url = URL + @"/RT_ORDER_SYMB_REMOVE?id={0}&symbol={1}";
                     string geturl = string.Format(url, HttpUtility.UrlEncode(Id), HttpUtility.UrlEncode(Stock));
-                    string ret = GetWebClient().DownloadString(geturl);
+                    string ret;
+                    using (WebClient wc = GetWebClient())
+                    {
+                        ret = wc.DownloadString(geturl);
+                    }
                     return true;
                 }
                 catch (Exception ex)
@@ -634,7 +643,11 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     string url = URL + @"/RT_MINI_SYMB?id={0}&symbol={1}";
                     string geturl = string.Format(url, HttpUtility.UrlEncode(Id), HttpUtility.UrlEncode(Stock));
-                    string ret = GetWebClient().DownloadString(geturl);
+                    string ret;
+                    using (WebClient wc = GetWebClient())
+                    {
+                        ret = wc.DownloadString(geturl);
+                    }
                     if (ret.Contains("RT MINIBOOK OK"))
                         return RegisterStatus.Realtime;
                 }
@@ -662,7 +675,11 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     string url = URL + @"/RT_MINI_SYMB_REMOVE?id={0}&symbol={1}";
                     string geturl = string.Format(url, HttpUtility.UrlEncode(Id), HttpUtility.UrlEncode(Symbol));
-                    string ret = GetWebClient().DownloadString(geturl);
+                    string ret;
+                    using (WebClient wc = GetWebClient())
+                    {
+                        ret = wc.DownloadString(geturl);
+                    }
                     return true;
                 }
                 catch (Exception ex)
@@ -673,7 +690,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         private static void AddOrderStocks(string Stock)
         {
             if (string.IsNullOrEmpty(Stock))
@@ -682,14 +699,14 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             }
             foreach (string s in Stock.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                if (!OrderStocks.Contains(s + ","))
+                if (!("," + OrderStocks).Contains("," + s + ","))
                 {
                     OrderStocks += s + ",";
                 }
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         private static void RemoveOrderStocks(string Stock)
         {
             if (string.IsNullOrEmpty(Stock))
@@ -698,11 +715,11 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             }
             foreach (string s in Stock.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                OrderStocks = OrderStocks.Replace(s + ",", "");
+                OrderStocks = ("," + OrderStocks).Replace("," + s + ",", ",").Substring(1);
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]        
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]        
         private static void AddMinibookStock(string Stock)
         {            
             if (string.IsNullOrEmpty(Stock))
@@ -712,14 +729,14 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             RemoveMinibookStock(Stock);
             foreach (string s in Stock.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                if (!MinibookStocks.Contains(s + ","))
+                if (!("," + MinibookStocks).Contains("," + s + ","))
                 {
                     MinibookStocks += s + ",";
                 }
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         private static void RemoveMinibookStock(string Stock)
         {
             if (string.IsNullOrEmpty(Stock))
@@ -730,13 +747,13 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             {
                 string[] a = s.Split(new char[] { '@' });
                 string stock = a[0];
-                if (MinibookStocks.Contains(stock + ","))
+                if (("," + MinibookStocks).Contains("," + stock + ","))
                 {
-                    MinibookStocks = MinibookStocks.Replace(stock + ",", "");
+                    MinibookStocks = ("," + MinibookStocks).Replace("," + stock + ",", ",").Substring(1);
                 }
-                else if (MinibookStocks.Contains(stock + "@"))
+                else if (("," + MinibookStocks).Contains("," + stock + "@"))
                 {
-                    int i = MinibookStocks.IndexOf(stock + "@");
+                    int i = ("," + MinibookStocks).IndexOf("," + stock + "@");
                     int j = MinibookStocks.IndexOf(",", i);
                     if (j == -1)
                     {
@@ -837,7 +854,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                         OnStatusChange(Status, HttpStatusCode.OK, "");
                     }                    
                     string t = string.Empty;
-                    while (Thread.CurrentThread.IsAlive && IsRunning && ((IsSSE) || (s != "")))
+                    while (Thread.CurrentThread.IsAlive && IsRunning && (s != null) && ((IsSSE) || (s != "")))
                     {
                         s = streamReader.ReadLine();
                         if (!string.IsNullOrEmpty(s))
@@ -1150,7 +1167,8 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                 {
                     Stream s = res.GetResponseStream();
                     StreamReader rd = new StreamReader(s);
-                    string txt = rd.ReadLine();
+                    string txt = rd.ReadLine() ?? "";
+                    res.Close();
                     if (txt.Contains("User message:"))
                     {
                         LastErrorMessage = txt.Substring(txt.IndexOf("User message:") + "User message:".Length);
@@ -1165,6 +1183,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                     }
                     return;
                 }
+                res.Close();
             }
             LastErrorMessage = ex.Message;
         }
