@@ -19,18 +19,18 @@ namespace HistoryCaching
     internal class HistoryLoader
     {
         
-        public static List<HTTPClient.Bar> GetBarsWithCache( string symbol, DateTime start, DateTime end, String period, int historyBars, bool isMidnightShiftor, bool isMetaTrader, bool isNinjaTrader )
+        public static List<HTTPClient.Bar> GetBarsWithCache( string symbol, DateTime start, DateTime end, String period, int historyBars, bool completeOnly, bool afterMarket, bool online )
         {
             try
             {
                 DateTime startTime = DateTime.Now;
 
                 // initialize cache
-                String file = Path.Combine( Vellanex.Dallarel.Config.Datafolder, NativeLoader.DecodeBase64( "QwBBAEMASABFAA==" ) );
-                CacheProvider cache = new CacheProvider( file );
+                String folder = Path.Combine( Vellanex.Dallarel.Config.Datafolder, NativeLoader.DecodeBase64( "QwBBAEMASABFAA==" ) );
+                CacheProvider cache = new CacheProvider( folder );
 
                 // load complete cache
-                List<HTTPClient.Bar> all = cache.Load( symbol, period, isMetaTrader );
+                List<HTTPClient.Bar> all = cache.Load( symbol, period, afterMarket );
 
                 // server bars
                 List<HTTPClient.Bar> pre = new List<HTTPClient.Bar>();
@@ -38,13 +38,13 @@ namespace HistoryCaching
 
                 // analyze cache status
                 CacheResponse response = cache.GetBoundaries( all );
-                if ( isNinjaTrader == true )
+                if ( online )
                 {
                     if ( response.Bars > 0 )
                     {
                         if ( response.Start > start )
                         {
-                            pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, response.Start, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                            pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, response.Start, period, 0, true, completeOnly, afterMarket ) );
                         }
 
                         // latest chunk overlaps a bit
@@ -56,21 +56,21 @@ namespace HistoryCaching
 
                         if ( response.End < end )
                         {
-                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, end, period, 0, true, isMidnightShiftor, isMetaTrader ) );
+                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, end, period, 0, true, completeOnly, afterMarket ) );
                         }
                         else
                         {
-                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, response.End, period, 2, true, isMidnightShiftor, isMetaTrader ) );
+                            post = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, preEnd, response.End, period, 2, true, completeOnly, afterMarket ) );
                         }
                     }
                     else
                     {
-                        pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, end, period, historyBars, true, isMidnightShiftor, isMetaTrader ) );
+                        pre = new List<HTTPClient.Bar>( HTTPClient.GetHistory( symbol, start, end, period, historyBars, true, completeOnly, afterMarket ) );
                     }
                 }
 
                 // merge all overlapping caches and remote data
-                cache.Merge( pre, post, all, symbol, period, isMetaTrader );
+                cache.Merge( pre, post, all, symbol, period, afterMarket );
                 end = AddPeriod( end, period );
                 cache.OuterCrop( all, start, end );
 

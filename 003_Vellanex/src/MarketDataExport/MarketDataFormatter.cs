@@ -17,11 +17,11 @@ namespace MarketDataExport
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string FormatTick (Tick  tick, bool  usePrimaryPrefix )
+        internal static string FormatTick (Tick  tick, bool  isHistory )
         {
             CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64("cAB0AC0AQgBSAA=="));
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            if (usePrimaryPrefix) {
+            if (isHistory) {
                 MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("SABUAD0A"));
             } else {
                 MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("RgBUAD0A"));
@@ -46,7 +46,7 @@ namespace MarketDataExport
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string FormatMinibook (Minibook  minibook, bool  usePrimaryPrefix )
+        internal static string FormatMinibook (Minibook  minibook, bool  isHistory )
         {
             CultureInfo culture = new CultureInfo(NativeLoader.DecodeBase64("cAB0AC0AQgBSAA=="));
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
@@ -55,7 +55,7 @@ namespace MarketDataExport
                     MarketDataFormatter.AppendText (builder, NativeLoader.DecodeBase64("OwA="));
                 }
 
-                MarketDataFormatter.AppendText (builder, MarketDataFormatter.ConcatObjects((object)minibook.Items[index].order, NativeLoader.DecodeBase64("PQAoAA==")));
+                MarketDataFormatter.AppendText (builder, MarketDataFormatter.ConcatObjects(minibook.Items[index].order, NativeLoader.DecodeBase64("PQAoAA==")));
                 MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].BestAskPrice.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
                 MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].NumberOfAsks.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
                 MarketDataFormatter.AppendText (builder, ConcatText(minibook.Items[index].TotalQuantityAsks.ToString(culture), NativeLoader.DecodeBase64("OgA=")));
@@ -66,7 +66,7 @@ namespace MarketDataExport
 
             MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Status, NativeLoader.DecodeBase64("OwA=")));
             MarketDataFormatter.InsertText (builder, 0, ConcatText(minibook.Stock, NativeLoader.DecodeBase64("OwA=")));
-            if (usePrimaryPrefix) {
+            if (isHistory) {
                 MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64("SABNAD0A"));
             } else {
                 MarketDataFormatter.InsertText (builder, 0, NativeLoader.DecodeBase64("RgBNAD0A"));

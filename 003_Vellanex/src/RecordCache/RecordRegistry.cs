@@ -102,7 +102,7 @@ namespace RecordCache
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static object GetName (object  record )
             {
-                return ((TradeRecords.StoredRecord)record).LOZA5VjrU();
+                return ((TradeRecords.StoredRecord)record).GetName();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -134,7 +134,7 @@ namespace RecordCache
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static object GetCode (object  record )
             {
-                return ((TradeRecords.StoredRecord)record).Tm85aldbM();
+                return ((TradeRecords.StoredRecord)record).GetCode();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -28,13 +28,13 @@ namespace TradeRecords
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string LOZA5VjrU()
+        public string GetName()
         {
             return name;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string Tm85aldbM()
+        public string GetCode()
         {
             return code;
         }

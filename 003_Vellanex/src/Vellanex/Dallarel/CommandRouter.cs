@@ -42,7 +42,7 @@ namespace Vellanex.Dallarel
         /// login(product, version, description): a new session, refused while the data center
         /// itself is not logged in. The id ends in ",LOCAL" when the data center works offline.
         /// </summary>
-        public bool HandleQuery(Socket socket, ParameterCollection parameters)
+        public bool HandleLogin(Socket socket, ParameterCollection parameters)
         {
             object logged = AppDomain.CurrentDomain.GetData("Logged");
             if (!(logged is bool) || !(bool)logged)
@@ -64,13 +64,13 @@ namespace Vellanex.Dallarel
             }
 
             LogProvider.Add(LogProvider.LogEntryType.Information, "Cliente conectado: " + parameters["description"] + " " + parameters["version"] + (offline ? " (offline)" : ""));
-            return Answer(socket, HttpStatusCode.OK, record.Tm85aldbM() + (offline ? ",LOCAL" : ""));
+            return Answer(socket, HttpStatusCode.OK, record.GetCode() + (offline ? ",LOCAL" : ""));
         }
 
         /// <summary>
         /// logout(id): the session ends.
         /// </summary>
-        public bool HandleUpdate(Socket socket, ParameterCollection parameters)
+        public bool HandleLogout(Socket socket, ParameterCollection parameters)
         {
             StoredRecord record = FindRecord(socket, parameters);
             if (record != null)
@@ -84,7 +84,7 @@ namespace Vellanex.Dallarel
         /// <summary>
         /// getsymbols(id, pattern): one line per symbol, in the field order HTTPClient.Lookup reads.
         /// </summary>
-        public bool HandleInsert(Socket socket, ParameterCollection parameters)
+        public bool HandleGetSymbols(Socket socket, ParameterCollection parameters)
         {
             StoredRecord record = FindRecord(socket, parameters);
             if (record != null)
@@ -104,7 +104,7 @@ namespace Vellanex.Dallarel
         /// cache and, for a session opened online, from the delivery server, oldest first, in the
         /// layout HTTPClient.GetHistory reads.
         /// </summary>
-        public bool HandleDelete(Socket socket, ParameterCollection parameters)
+        public bool HandleGetHistory(Socket socket, ParameterCollection parameters)
         {
             DateTime from, to;
             int maxbars;
@@ -135,7 +135,7 @@ namespace Vellanex.Dallarel
         /// <summary>
         /// rt_order_symb(id, symbol): trades of the symbols (a comma list) go to the session.
         /// </summary>
-        public bool HandleSync(Socket socket, ParameterCollection parameters)
+        public bool HandleRegisterOrder(Socket socket, ParameterCollection parameters)
         {
             return Subscribe(socket, parameters, false, true);
         }
@@ -143,7 +143,7 @@ namespace Vellanex.Dallarel
         /// <summary>
         /// rt_order_symb_remove(id, symbol).
         /// </summary>
-        public bool HandleRefresh(Socket socket, ParameterCollection parameters)
+        public bool HandleUnregisterOrder(Socket socket, ParameterCollection parameters)
         {
             return Subscribe(socket, parameters, false, false);
         }
@@ -151,7 +151,7 @@ namespace Vellanex.Dallarel
         /// <summary>
         /// rt_mini_symb(id, symbol): minibooks of the symbols (SYMBOL or SYMBOL@lines) go to the session.
         /// </summary>
-        public bool HandleJoin(Socket socket, ParameterCollection parameters)
+        public bool HandleRegisterMinibook(Socket socket, ParameterCollection parameters)
         {
             return Subscribe(socket, parameters, true, true);
         }
@@ -159,7 +159,7 @@ namespace Vellanex.Dallarel
         /// <summary>
         /// rt_mini_symb_remove(id, symbol).
         /// </summary>
-        public bool HandleAdd(Socket socket, ParameterCollection parameters)
+        public bool HandleUnregisterMinibook(Socket socket, ParameterCollection parameters)
         {
             return Subscribe(socket, parameters, true, false);
         }
@@ -168,7 +168,7 @@ namespace Vellanex.Dallarel
         /// getrealtime(id): the answer's head now, then the session's ticks and minibooks on the
         /// same connection, which is kept as the session's stream.
         /// </summary>
-        public bool HandleInvoke(Socket socket, ParameterCollection parameters)
+        public bool HandleGetRealtime(Socket socket, ParameterCollection parameters)
         {
             StoredRecord record = FindRecord(socket, parameters);
             if (record != null)
@@ -340,7 +340,7 @@ namespace Vellanex.Dallarel
                 Unregister(minibooks, true);
                 Write(record, "SESSION_CLOSED" + Environment.NewLine);
                 CloseStream(record);
-                LogProvider.Add(LogProvider.LogEntryType.Information, "Cliente desconectado: " + record.LOZA5VjrU());
+                LogProvider.Add(LogProvider.LogEntryType.Information, "Cliente desconectado: " + record.GetName());
             }
         }
 

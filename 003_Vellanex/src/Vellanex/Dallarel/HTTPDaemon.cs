@@ -80,7 +80,7 @@ namespace Vellanex.Dallarel
             int read = 0;
             string raw = "";
             byte[] buffer = null;
-            RequestInfo info2;
+            RequestInfo request;
 
             buffer = new byte[2048];
             info = NativeLoader.DecodeBase64("UgBlAHEAdQBpAHMAaQDnAOMAbwAgAGkAbgB2AOEAbABpAGQAYQAuAA==");
@@ -124,16 +124,16 @@ namespace Vellanex.Dallarel
                 }
 
                 raw = HttpUtility.UrlDecode(Encoding.ASCII.GetString(buffer, 0, bytesRead));
-                info2 = RequestInfo.Parse(raw);
+                request = RequestInfo.Parse(raw);
 
-                if (info2 == null)
+                if (request == null)
                 {
                     return false;
                 }
 
-                if (info2.Method.StartsWith(NativeLoader.DecodeBase64("RwBFAFQA")))
+                if (request.Method.StartsWith(NativeLoader.DecodeBase64("RwBFAFQA")))
                 {
-                    return HTTPDaemon.ApplyCommand(info2, socket);
+                    return HTTPDaemon.ApplyCommand(request, socket);
                 }
 
                 return false;
@@ -157,25 +157,25 @@ namespace Vellanex.Dallarel
             methodName = info.Command.ToUpper();
 
             if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcASQBOAA==")))
-                return CommandRouter.Handler.HandleQuery(socket, info.Parameters);
+                return CommandRouter.Handler.HandleLogin(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcATwBVAFQA")))
-                return CommandRouter.Handler.HandleUpdate(socket, info.Parameters);
+                return CommandRouter.Handler.HandleLogout(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("TABPAEcATwBGAEYA")))
-                return CommandRouter.Handler.HandleUpdate(socket, info.Parameters);
+                return CommandRouter.Handler.HandleLogout(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQAUwBZAE0AQgBPAEwAUwA=")))
-                return CommandRouter.Handler.HandleInsert(socket, info.Parameters);
+                return CommandRouter.Handler.HandleGetSymbols(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQASABJAFMAVABPAFIAWQA=")))
-                return CommandRouter.Handler.HandleDelete(socket, info.Parameters);
+                return CommandRouter.Handler.HandleGetHistory(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgA=")))
-                return CommandRouter.Handler.HandleSync(socket, info.Parameters);
+                return CommandRouter.Handler.HandleRegisterOrder(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATwBSAEQARQBSAF8AUwBZAE0AQgBfAFIARQBNAE8AVgBFAA==")))
-                return CommandRouter.Handler.HandleRefresh(socket, info.Parameters);
+                return CommandRouter.Handler.HandleUnregisterOrder(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIA")))
-                return CommandRouter.Handler.HandleJoin(socket, info.Parameters);
+                return CommandRouter.Handler.HandleRegisterMinibook(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("UgBUAF8ATQBJAE4ASQBfAFMAWQBNAEIAXwBSAEUATQBPAFYARQA=")))
-                return CommandRouter.Handler.HandleAdd(socket, info.Parameters);
+                return CommandRouter.Handler.HandleUnregisterMinibook(socket, info.Parameters);
             if (methodName.Equals(NativeLoader.DecodeBase64("RwBFAFQAUgBFAEEATABUAEkATQBFAA==")))
-                return CommandRouter.Handler.HandleInvoke(socket, info.Parameters);
+                return CommandRouter.Handler.HandleGetRealtime(socket, info.Parameters);
 
             return false;
         }
