@@ -304,8 +304,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                     Log(url + " -> Received " + data.Length.ToString() + " bytes");
                     try
                     {
-                        byte[] ungzipped = UnGZip(data);
-                        data = ungzipped;                       
+                        data = UnGZip(data);
                     }
                     catch { }
                 }
@@ -352,7 +351,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
         }
         #endregion
 
-        #region History HTTP
+        #region Adjusts HTTP
 
         public class Adjust
         {
@@ -439,8 +438,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
                     Log(url + " -> Received " + data.Length.ToString() + " bytes");
                     try
                     {
-                        byte[] ungzipped = UnGZip(data);
-                        data = ungzipped;
+                        data = UnGZip(data);
                     }
                     catch { }
                 }
@@ -485,7 +483,7 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
 
         #endregion
 
-        #region Realtime TCP
+        #region Realtime HTTP
 
         public enum TickType
         {
@@ -948,19 +946,19 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Minibook GetMinibook(string tickString)
+        private static Minibook GetMinibook(string minibookString)
         {
             CultureInfo ci = new CultureInfo("pt-BR", false);
             MinibookType cType = MinibookType.HistoryMinibook;
-            if (tickString.StartsWith("HM"))
+            if (minibookString.StartsWith("HM"))
             {
                 cType = MinibookType.HistoryMinibook;
             }
-            else if (tickString.StartsWith("FM"))
+            else if (minibookString.StartsWith("FM"))
             {
                 cType = MinibookType.FullMinibook;
             }
-            else if (tickString.StartsWith("CM"))
+            else if (minibookString.StartsWith("CM"))
             {
                 cType = MinibookType.CompactMinibook;
             }
@@ -968,8 +966,8 @@ namespace Vellanex.Lib.Delivery.HTTP.Client
             {
                 return null;
             }
-            tickString = tickString.Remove(0, 3);
-            string[] fields = tickString.Split(new char[] { ';' });
+            minibookString = minibookString.Remove(0, 3);
+            string[] fields = minibookString.Split(new char[] { ';' });
             Minibook mb = new Minibook();
             mb.Items = new List<MinibookItem>();
             mb.Type = cType;
