@@ -215,7 +215,7 @@ namespace ClienteVellanex
 
 			// Fewer than two characters throws here, and fewer than three throws on the Remove
 			// below. Only null and empty get the null result.
-			string strGuid = tick.Substring(0, 2);
+			string prefix = tick.Substring(0, 2);
 
 			tick = tick.Remove(0, 3);  //3 = type chars + a semicolon
 			string[] splits = tick.Split(';');
@@ -224,9 +224,9 @@ namespace ClienteVellanex
 
 			// FT and HT share one layout of at least 14 fields. A 15th field, when present, is the
 			// status; otherwise Status keeps its default " ".
-			if (strGuid.Equals("FT") || strGuid.Equals("HT"))
+			if (prefix.Equals("FT") || prefix.Equals("HT"))
 			{
-				if (strGuid.Equals("HT"))
+				if (prefix.Equals("HT"))
 					t.Type = TickType.HistoryTick;
 				else
 					t.Type = TickType.FullTick;
@@ -251,7 +251,7 @@ namespace ClienteVellanex
 					t.Status = splits[14].Trim();
 				return t;
 			}
-			else if (strGuid.Equals("TS"))
+			else if (prefix.Equals("TS"))
 			{
 				t.Type = TickType.TimeStamp;
 				// A timestamp line belongs to no symbol, so "." marks it.
@@ -368,11 +368,11 @@ namespace ClienteVellanex
 			//Need System.Net and System.Net.WebClient
 			using (var webCli = new WebClient())
 			{
-				var prod = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+				var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 				var guid = "Insira o guid do sei produto aqui";
 
 				// Login returns an empty string on any failure, and an empty id aborts the sample.
-				LoginId = StartDatacenterHelper.Login(webCli, guid, prod, "Descrição do seu produto");
+				LoginId = StartDatacenterHelper.Login(webCli, guid, version, "Descrição do seu produto");
 
 				if (string.IsNullOrEmpty(LoginId))
 				{
