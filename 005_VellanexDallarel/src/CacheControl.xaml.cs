@@ -59,7 +59,7 @@ namespace Vellanex.Dallarel
 
         private void AddFile(string filename)
         {
-            string fullpath = System.IO.Path.Combine(Properties.Settings.Default.Datafolder, "CACHE");
+            string folder = System.IO.Path.Combine(Properties.Settings.Default.Datafolder, "CACHE");
 
             // Example: "abc4-daily-A.tzdb" splits into abc4, daily, A, tzdb and shows ABC4 with
             // "Diário, After-market". Names with fewer than three parts are skipped. Without the A
@@ -73,7 +73,7 @@ namespace Vellanex.Dallarel
                 if (parts[2] == "A")
                     periodicity += ", After-market";
 
-                DateTime lastchange = System.IO.File.GetLastWriteTime(System.IO.Path.Combine(fullpath, filename));
+                DateTime lastchange = System.IO.File.GetLastWriteTime(System.IO.Path.Combine(folder, filename));
                 // Watcher events arrive on a worker thread, and the bound collection may only
                 // change on the UI thread, so the add is queued to the dispatcher.
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, new System.Threading.ThreadStart(delegate()
@@ -136,7 +136,7 @@ namespace Vellanex.Dallarel
 
         private void ExcluirButton_Click(object sender, RoutedEventArgs e)
         {
-            string fullpath = System.IO.Path.Combine(Properties.Settings.Default.Datafolder, "CACHE");
+            string folder = System.IO.Path.Combine(Properties.Settings.Default.Datafolder, "CACHE");
             if (CacheListView.SelectedItems.Count > 0)
             {
                 // Rows are not removed here. The watcher's Deleted event removes them later
@@ -146,7 +146,7 @@ namespace Vellanex.Dallarel
                 {
                     try 
                     {
-                        System.IO.File.Delete(System.IO.Path.Combine(fullpath, entry.Filename));
+                        System.IO.File.Delete(System.IO.Path.Combine(folder, entry.Filename));
                     }
                     catch 
                     {

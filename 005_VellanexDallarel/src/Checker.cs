@@ -45,15 +45,13 @@ namespace Vellanex.Dallarel
                 string[] Tokens = SpecData.Split('|');
                 if (Tokens.Length == 3)
                 {                    
-                    string _ExtractedVersion = Tokens[0];
                     string _ExtractedShellLocation = Tokens[1];
                     int _Mandatorio = Convert.ToInt32(Tokens[2]);
                     
-                    string _CurrentVersionString = Assembly.GetExecutingAssembly().GetName().Version.ToString();                    
-                    Version _CurrentVersion = new Version(_CurrentVersionString);
-                    Version _ExtractedVersionn = new Version(_ExtractedVersion);
+                    Version _CurrentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+                    Version _ExtractedVersion = new Version(Tokens[0]);
                     
-                    if (_ExtractedVersionn.CompareTo(_CurrentVersion) > 0)
+                    if (_ExtractedVersion.CompareTo(_CurrentVersion) > 0)
                     {
                         bool updated = Checker.ProcessUpdate(_ExtractedShellLocation, _Mandatorio);
                         UpdateTaskRunning = false;
@@ -82,17 +80,17 @@ namespace Vellanex.Dallarel
             {                
                 UpdatingWindow.MakeVisible();
                 Thread.Sleep(2000);
-                bool retornav = DoUpdate(Url);
+                bool started = DoUpdate(Url);
                 UpdatingWindow.MakeHide();
 
                 // Only an installer that was started shuts the application down.
-                if (retornav)
+                if (started)
                 {
                     MainWindow.BypassCloseDialog = true;
                     Application.Current.Shutdown();
                 }
 
-                return retornav;
+                return started;
             }
             else
             {

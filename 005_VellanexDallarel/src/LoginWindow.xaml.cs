@@ -27,7 +27,7 @@ namespace Vellanex.Dallarel
 
             // Saved credentials are filled in only when saving is on and no username is already
             // present.
-            if (Dallarel.Properties.Settings.Default.SavePassword && UsernameTextBox.Text == "" && Dallarel.Properties.Settings.Default.SavePassword)
+            if (Dallarel.Properties.Settings.Default.SavePassword && UsernameTextBox.Text == "")
             {
                 UsernameTextBox.Text = Dallarel.Properties.Settings.Default.Username;
                 PasswordTextBox.Password = Crypt.Decrypt(Dallarel.Properties.Settings.Default.Password, false);
