@@ -29,9 +29,8 @@ namespace RecordCache
             matcher.Expected = name;
             AcquireReadLock (StoreLock, 10000);
             try {
-                var records = Records;
                 Func<TradeRecords.StoredRecord, bool>  predicate = new Func<TradeRecords.StoredRecord, bool>(matcher.Matches);
-                return System.Linq.Enumerable.FirstOrDefault<TradeRecords.StoredRecord>(System.Linq.Enumerable.Where<TradeRecords.StoredRecord>((IEnumerable<TradeRecords.StoredRecord>)records, predicate));
+                return System.Linq.Enumerable.FirstOrDefault<TradeRecords.StoredRecord>(System.Linq.Enumerable.Where<TradeRecords.StoredRecord>((IEnumerable<TradeRecords.StoredRecord>)Records, predicate));
             } finally {
                 ReleaseReadLock (StoreLock);
             }
@@ -48,9 +47,8 @@ namespace RecordCache
 
             AcquireReadLock (StoreLock, 10000);
             try {
-                var records = Records;
                 Func<TradeRecords.StoredRecord, bool>  predicate = new Func<TradeRecords.StoredRecord, bool>(matcher.Matches);
-                return System.Linq.Enumerable.FirstOrDefault<TradeRecords.StoredRecord>(System.Linq.Enumerable.Where<TradeRecords.StoredRecord>((IEnumerable<TradeRecords.StoredRecord>)records, predicate));
+                return System.Linq.Enumerable.FirstOrDefault<TradeRecords.StoredRecord>(System.Linq.Enumerable.Where<TradeRecords.StoredRecord>((IEnumerable<TradeRecords.StoredRecord>)Records, predicate));
             } finally {
                 ReleaseReadLock (StoreLock);
             }
